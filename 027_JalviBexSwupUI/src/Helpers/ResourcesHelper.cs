@@ -1,0 +1,13 @@
+using System.Windows;
+
+namespace JalviBex.SwupUI.Helpers
+{
+    internal static class ResourcesHelper
+    {
+        public static string LoadString(string id)
+        {
+            // Same marker fallback as LoadString in ResourceLoaderExtensions.
+            return Application.Current.TryFindResource(id) as string ?? $"►{id}";
+        }
+    }
+}

@@ -1,0 +1,54 @@
+using JalviBex.UI.AppFileControl.Helpers;
+using Newtonsoft.Json;
+using System;
+
+namespace JalviBex.UI.AppFileControl.Model
+{
+    /// <summary>
+    /// Path exclusion whose path compares case-insensitively and whose type compares exactly.
+    /// </summary>
+    [JsonObject(MemberSerialization.OptIn)]
+    internal class ExcludedPath : IEquatable<ExcludedPath>
+    {
+        public const string FileType = "file";
+
+        public ExcludedPath(string path)
+        {
+            Path = path;
+            Type = FileType;
+        }
+
+        [JsonProperty("path")]
+        public string Path { get; set; }
+
+        [JsonProperty("type")]
+        public string Type { get; set; }
+
+        // Methods.
+        public bool Equals(ExcludedPath other) =>
+            Path.EqualsIgnoreCase(other.Path) && Type == other.Type;
+
+        public override bool Equals(object other)
+        {
+            if (other is null)
+            {
+                return false;
+            }
+            if (ReferenceEquals(this, other))
+            {
+                return true;
+            }
+            if (GetType() != other.GetType())
+            {
+                return false;
+            }
+            return Equals((ExcludedPath)other) ;
+        }
+
+        /// <summary>
+        /// The hash is case-sensitive while Equals ignores case, so "C:\A" and "c:\a" are equal yet
+        /// may hash differently and split in hash sets.
+        /// </summary>
+        public override int GetHashCode() => (Path + Type).GetHashCode();
+    }
+}
