@@ -14,5 +14,7 @@ namespace JalviBex.Api
         CanModify = 1 <<  1,// Setting can be changed.
         Resettable= 1 <<  2,// Setting can be reset to its default value.
         Deletable = 1 <<  3,// Setting can be deleted.
+        SettingAppliesToAllProfiles = 1 << 4,// Setting applies to every profile.
+        SettingValueIsSharedBetweenProfiles = 1 << 5,// Setting value is shared between profiles.
     }
 }

@@ -20,6 +20,14 @@ namespace JalviBex.Api
         /// <summary>
         /// Instantiates an IPC client object
         /// </summary>
+        /// <param name="channelName">IPC channel name to use; the server is owned by the administrator</param>
+        public IpcClient(string channelName) : this(channelName, IpcChannelOwner.Administrator)
+        {
+        }
+
+        /// <summary>
+        /// Instantiates an IPC client object
+        /// </summary>
         /// <param name="channelName">IPC channel name to use</param>
         /// <param name="owner">IPC server owner</param>
         public IpcClient(string channelName, IpcChannelOwner owner)
