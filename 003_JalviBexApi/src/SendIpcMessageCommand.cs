@@ -121,15 +121,15 @@ namespace JalviBex.Api
             IpcChannelOwner owner;
             if ("LA" == parts[1])
             {
-                owner = IpcChannelOwner.ClientNotificationStation;
+                owner = IpcChannelOwner.Administrator;
             }
             else if ("NS" == parts[1])
             {
-                owner = IpcChannelOwner.NotificationStation;
+                owner = IpcChannelOwner.NetworkService;
             }
             else if ("US" == parts[1])
             {
-                owner = IpcChannelOwner.UserStatus;
+                owner = IpcChannelOwner.User;
             }
             else
             {

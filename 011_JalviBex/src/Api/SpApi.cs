@@ -30,12 +30,13 @@ namespace JalviBex.Api
             private GCHandle _handle;
 
             /// <summary>
-            /// The bytes carry no terminating zero of their own. A null value throws
-            /// ArgumentNullException from GetBytes.
+            /// The bytes end with a terminating zero, as native code reads them as a
+            /// zero-terminated string. A null value throws ArgumentNullException from GetBytes.
             /// </summary>
             public Utf8String(string value)
             {
                 var encoding = Encoding.UTF8.GetBytes(value);
+                Array.Resize(ref encoding, encoding.Length + 1);
                 _handle = GCHandle.Alloc(encoding, GCHandleType.Pinned);
                 _disposed = false;
             }
@@ -177,7 +178,7 @@ namespace JalviBex.Api
 
                 var scb = new SpApiDll.SettingsChangedCallbacksCommand()
                 {
-                    StructSize = (uint)Marshal.SizeOf(typeof(SpApiDll.InitParams)),
+                    StructSize = (uint)Marshal.SizeOf(typeof(SpApiDll.SettingsChangedCallbacksCommand)),
                     OnSettingChanged = _changeHandler,
                     UserData = IntPtr.Zero,
                 };
