@@ -421,7 +421,7 @@ namespace JalviBex.Latebound
         /// </summary>
         protected virtual void ShowHelpUI(Uri uri)
         {
-            OneclientUI.LaunchUnelevated("Help", $"/Url={uri}");
+            OneclientUI.LaunchUnelevated("Help", $"/Url={uri.AbsoluteUri}");
         }
 
         private static string GetFullPath(string rootPath, string resPath)

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Markup;
 using System.Xaml;
-using JalviBex.Tools.Resources;
 using NLog;
 
 namespace JalviBex.Latebound
@@ -94,7 +93,7 @@ namespace JalviBex.Latebound
 
             // Also captures the resources object that holds the key; its Update flag decides
             // whether change handlers are attached.
-            var result = Resources.FindResource(_frameworkElement, ResourceKey, out _resources);
+            var result = Resources.FindResource(_frameworkElement, ResourceKey, ref _resources);
 
             if (_resources != null && _resources.Update)
             {

@@ -23,6 +23,10 @@ namespace JalviBex.Wpf.Behaviors
         MouseEvents = MouseDown | MouseUp,
         KeyDown = 0b0000_0000_0001_0000,
         KeyUp = 0b0000_0000_0010_0000,
-        KeyEvents = KeyDown | KeyUp
+        KeyEvents = KeyDown | KeyUp,
+        /// <summary>
+        /// Every event: view activation, clicks, mouse and key events.
+        /// </summary>
+        AllCMD = Activated | Clicked | MouseEvents | KeyEvents
     }
 }
