@@ -22,6 +22,8 @@ namespace JalviBex.UI.AppFileControl
 			_refreshables = refreshables;
 		}
 
+		public void SetRefreshables( params IRefreshable[] refreshables ) => SetRefreshables( (IReadOnlyCollection<IRefreshable>)refreshables );
+
 		/// <summary>
 		/// Handlers attach to the members present at subscription time, so call SetRefreshables
 		/// before subscribing.

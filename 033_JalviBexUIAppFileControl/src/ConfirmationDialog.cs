@@ -7,7 +7,7 @@ namespace JalviBex.UI.AppFileControl
 {
 	internal class ConfirmationDialog : IConfirmationRequester
 	{
-		public ConfirmationDialog( IResourceLoader resourceLoader, Window parentWindow, IConfirmationPassword password )
+		public ConfirmationDialog( IResourceLoader resourceLoader, Window parentWindow = null, IConfirmationPassword password = null )
 		{
 			_resourceLoader = resourceLoader;
 			_parentWindow = parentWindow;

@@ -18,7 +18,7 @@ namespace JalviBex.UI.AppFileControl
             // as flags and one as the list of paths.
             AdminExcludedPathsFlags = new SettingFlagsProvider(cosmosSettings,
             "windows.scanning_exclusions.excluded_paths_by_admin",
-            SettingFlag.NONE);
+            SettingFlag.None);
             UserExcludedPaths = new SettingListManager<ExcludedPath>(cosmosSettings,
                 "windows.computer_security.internal.excluded_paths");
             UserExcludedApps = new SettingListManager<ExcludedApp>(cosmosSettings,

@@ -38,6 +38,7 @@ namespace JalviBex.UI.AppFileControl
             );            
 
             dialogView.DataContext = itemSubmissionDialog;
+            itemSubmissionDialog.Cancelled += () => SetDialogResult(dialogView, false);
             // The view model drives the pages and the submission; the dialog's result is not read.
             dialogView.ShowDialog();
         }

@@ -49,14 +49,14 @@ namespace JalviBex.UI.AppFileControl
                 settingName == "windows.access_control.protected_paths.auto_discovery_enabled")
             {
                 var autoDiscoveryFlags = _cosmosSettings.GetFlags("windows.access_control.protected_paths.auto_discovery_enabled");
-                IsAutoDiscoveryEnabledReadOnly = (autoDiscoveryFlags & SettingFlags.ReadOnly) != 0;
+                IsAutoDiscoveryEnabledReadOnly = (autoDiscoveryFlags & SettingFlag.ReadOnly) != 0;
             }
 
             if (string.IsNullOrEmpty(settingName) ||
                 settingName == "windows.access_control.protected_paths.add_paths_by_admin")
             {
                 var adminPathsFlags = _cosmosSettings.GetFlags("windows.access_control.protected_paths.add_paths_by_admin");
-                IsProtectedPathsByAdminReadOnly = (adminPathsFlags & SettingFlags.ReadOnly) != 0;
+                IsProtectedPathsByAdminReadOnly = (adminPathsFlags & SettingFlag.ReadOnly) != 0;
             }
 
             // Forces the event even when the list is unchanged, because each ProtectedFolder

@@ -23,7 +23,7 @@ namespace JalviBex.UI.AppFileControl
                            bodyText: _resourceLoader.LoadString("AppFileControl.ProtectedTab.DialogText.RestoreDefaults"),
                            itemsText: "",
                            footerText: "",
-                           displayOnTop: false);
+                           usePassword: false);
         }
 
         /// <summary>
@@ -39,7 +39,7 @@ namespace JalviBex.UI.AppFileControl
                 bodyText: _resourceLoader.LoadString("AppFileControl.ProtectedTab.DialogText.UnallowedPath"),
                 itemsText: unsafeFolder,
                 footerText: "",
-                displayOnTop: false);
+                usePassword: false);
         }
 
         private readonly IConfirmationRequester _confirmationRequester;

@@ -36,11 +36,11 @@ namespace JalviBex.UI.AppFileControl
                            bodyText: items.Count == 1 ? _resourceLoader.LoadString("AppFileControl.QuarantinedTab.DialogText.DeleteItem") : _resourceLoader.LoadString("AppFileControl.QuarantinedTab.DialogText.DeleteMultipleItems"),
                            itemsText: GetItemsDisplayName(items),
                            footerText: "",
-                           displayOnTop: false);
+                           usePassword: false);
         }
 
         /// <summary>
-        /// Shown on top without cancelling. An empty list shows nothing.
+        /// Shown without cancelling. An empty list shows nothing.
         /// </summary>
         public void ReportRebootPending(IReadOnlyList<QuarantineItem> items)
         {
@@ -57,7 +57,7 @@ namespace JalviBex.UI.AppFileControl
                 bodyText: severity,
                 itemsText: "",
                 footerText: "",
-                displayOnTop: true);
+                usePassword: false);
         }
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace JalviBex.UI.AppFileControl
                            bodyText: headerText,
                            itemsText: GetItemsDisplayName(items),
                            footerText: footerText,
-                           displayOnTop: true);
+                           usePassword: true);
         }
 
         /// <summary>
@@ -114,7 +114,7 @@ namespace JalviBex.UI.AppFileControl
                                bodyText: "",
                                itemsText: "",
                                footerText: overwriteQuestionBody,
-                               displayOnTop: true);
+                               usePassword: false);
             }
 
             if (!result)
@@ -141,7 +141,7 @@ namespace JalviBex.UI.AppFileControl
                 bodyText: bodyText,
                 itemsText: "",
                 footerText: "",
-                displayOnTop: true);
+                usePassword: false);
         }
 
         public void ReportRestoreError()
@@ -156,7 +156,7 @@ namespace JalviBex.UI.AppFileControl
                 bodyText: bodyText,
                 itemsText: "",
                 footerText: "",
-                displayOnTop: true);
+                usePassword: false);
         }
 
         /// <summary>

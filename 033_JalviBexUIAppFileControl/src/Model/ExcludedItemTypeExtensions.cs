@@ -5,19 +5,19 @@ namespace JalviBex.UI.AppFileControl.Model
     internal static class ExcludedItemTypeExtensions
     {
         /// <summary>
-        /// Application and hash exclusions report false, the path-like kinds true.
+        /// User entries report false, admin entries true.
         /// </summary>
         public static bool IsAdminControllable(this ExcludedItemType excludedItemType)
         {
             switch (excludedItemType)
             {
-                case ExcludedItemType.Application:
-                case ExcludedItemType.ApplicationByHash:
-                    return false;
-                case ExcludedItemType.ApplicationByWholePath:
-                case ExcludedItemType.Folder:
-                case ExcludedItemType.Object:
                 case ExcludedItemType.Path:
+                case ExcludedItemType.App:
+                    return false;
+                case ExcludedItemType.PathByAdmin:
+                case ExcludedItemType.PathByAdminManual:
+                case ExcludedItemType.PathByAdminRealtime:
+                case ExcludedItemType.AppByAdmin:
                     return true;
             }
 

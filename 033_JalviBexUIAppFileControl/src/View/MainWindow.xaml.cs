@@ -68,7 +68,6 @@ namespace JalviBex.UI.AppFileControl.View
         {
             var resourceLoader = new ResourceLoader();
             var quarantineApi = ConstructQuarantineApi(resourceLoader);
-            _disposables.Add(quarantineApi);
 
             var cachingSettingsApi = new CachingSettingsApi(new SettingsApi(cosmosApi), true);
             var blockedAppsSettings = new BlockedAppsSettings(cachingSettingsApi);
@@ -150,7 +149,7 @@ namespace JalviBex.UI.AppFileControl.View
             {
                 quarantineApi = new QuarantineApi(connectionHandler.OnConnectionStateChanged);
             }
-            catch (ScanApiException ex) when (ex.ErrorCode == ScanApiError.Sp)
+            catch (ScanApiException ex) when (ex.ErrorCode == ScanApiError.CannotLoadDll)
             {
                 _logger.Error("Failed to load the scanning plaform dll.");
                 dialogServices.ReportScanningPlatformError();
@@ -206,7 +205,7 @@ namespace JalviBex.UI.AppFileControl.View
         /// </summary>
         private void OnProtectionStatusChanged()
         {
-            if (_protectionStatus.GetValue().ToString() == "AllSecurityDisabled")
+            if (_protectionStatus.GetValue() == "AllSecurityDisabled")
             {
                 _logger.Info("All security disabled, closing");
                 Dispatcher.Invoke(Close);

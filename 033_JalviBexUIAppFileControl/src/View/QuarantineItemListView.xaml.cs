@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using JalviBex.UI.AppFileControl.ViewModel;
-using JalviBex.UI.AppFileControl.ViewModel.QuarantineItem;
 using JalviBex.UI.AppFileControl.Helpers;
 
 

@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
 using JalviBex.Api;
-using JalviBex.UI.AppFileControl.ViewModel.QuarantineItem;
 
 namespace JalviBex.UI.AppFileControl.View
 {

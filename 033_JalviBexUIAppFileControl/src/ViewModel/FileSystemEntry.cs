@@ -59,11 +59,11 @@ namespace JalviBex.UI.AppFileControl.ViewModel
             switch (type)
             {
                 case FileSystemEntryType.File: 
-                case FileSystemEntryType.Folder:
+                case FileSystemEntryType.Directory:
                     return Path.GetFileName(path);
 
-                case FileSystemEntryType.DriveRoot:
-                case FileSystemEntryType.Root:
+                case FileSystemEntryType.LocalDrive:
+                case FileSystemEntryType.ExternalDrive:
                 default:
                     return path;
             }

@@ -1,5 +1,4 @@
 using JalviBex.Api;
-using JalviBex.DataModel;
 using JalviBex.UI.AppFileControl.Helpers;
 using JalviBex.Wpf.Commands;
 using NLog;
@@ -34,6 +33,7 @@ namespace JalviBex.UI.AppFileControl.ViewModel
             ReportCommand = new RelayCommand(
                 _ => OnReportCommand(), 
                 _ => CanExecuteReport());
+            CancelCommand = new RelayCommand(_ => OnCancelCommand());
         }
 
         /// <summary>
@@ -93,6 +93,7 @@ namespace JalviBex.UI.AppFileControl.ViewModel
 
         private void OnCancelCommand()
         {
+            Cancelled();
         }
 
         /// <summary>
