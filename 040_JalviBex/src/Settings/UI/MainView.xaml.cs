@@ -45,11 +45,11 @@ namespace JalviBex.Settings.UI
             
             InitializeComponent();
             
-            DataContext = this;
-            
             // Plugins must be assigned before SelectTab below, because SelectTab iterates this
-            // collection.
+            // collection, and before DataContext, because it raises no change for the bindings.
             Plugins = _pluginManager.Plugins;
+
+            DataContext = this;
 
             // With no plugins nothing is selected and SelectedPlugin stays null.
             if (_pluginManager.Plugins.Count > 0)

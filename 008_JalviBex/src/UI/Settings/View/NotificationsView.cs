@@ -1,7 +1,5 @@
 using JalviBex.Api;
 using JalviBex.Settings.Model;
-using JalviBex.SettingsUI.Plugin.Api;
-using JalviBex.SettingsUI.Plugin.Interface;
 using JalviBex.UI.Settings.ViewModel;
 using System;
 using System.Windows;
