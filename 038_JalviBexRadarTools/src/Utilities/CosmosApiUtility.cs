@@ -106,10 +106,9 @@ namespace JalviBex.RadarTools.Utilities
                 return false;
             }
 
-            // The default is null, and the task lookup below dereferences the list without a
-            // check, so a missing setting throws here.
-            var tasksData = GetValue<List<ScheduledTaskEntity>>(ScheduledTasksSettingName,
-                null);
+            // A missing setting reads as an empty list, so the task lookup below fails the check.
+            var tasksData = GetValue(ScheduledTasksSettingName,
+                new List<ScheduledTaskEntity>());
 
             // Both vulnerability tasks must exist and be active. The scheduled task's next run
             // time must also be now or later; the fallback of 1 is one second past the epoch,

@@ -183,7 +183,7 @@ namespace JalviBex.RadarTools.Utilities
                         "Data cache does not contain any content. Thus no data to compare with available.");
                     return false;
                 }
-                // A deserialized "null" leaves _cachedData null while this still returns true.
+                // A deserialized "null" leaves _cachedData null, which counts as no cache below.
                 _cachedData = JsonConvert.DeserializeObject<WindowsReaDataCollector>(data);
             }
             catch (UnauthorizedAccessException)
@@ -199,7 +199,7 @@ namespace JalviBex.RadarTools.Utilities
                 return false;
             }
 
-            return true;
+            return _cachedData != null;
         }
     }
 }

@@ -41,7 +41,7 @@ namespace JalviBex.UI.Main.Corporate.ViewModel.Status
         /// </summary>
         private readonly string _oldLogfilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "JalviBex", "Log", "Radar", "fsradartools.log");
 
-        private readonly string _logfilePath = Path.Combine(JalviBex.OneClient.Resolvers.RootSystemDataPath, "Log", "Radar", "fsradartools.log");
+        private readonly string _logfilePath = Path.Combine(JalviBex.OneClient.Resolvers.RootSystemDataPath, "Log", "Radar", "selvizo.log");
 
         /// <summary>
         /// One row of the lookup table: what the tile shows for a given detailed state.

@@ -30,7 +30,7 @@ namespace JalviBex.UI.Main.Corporate.ViewModel.Status
         /// </summary>
         private readonly string _oldLogfilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "JalviBex", "Log", "Radar", "fsradartools.log");
 
-        private readonly string _logfilePath = Path.Combine(JalviBex.OneClient.Resolvers.RootSystemDataPath, "Log", "Radar", "fsradartools.log");
+        private readonly string _logfilePath = Path.Combine(JalviBex.OneClient.Resolvers.RootSystemDataPath, "Log", "Radar", "selvizo.log");
 
         private struct Status
         {
