@@ -34,7 +34,12 @@ namespace JalviBex.Tools
             /// <summary>
             /// Tells that machine is restarting because of malfunction.
             /// </summary>
-            Malfunction
+            Malfunction,
+
+            /// <summary>
+            /// Tells that machine is restarting on a planned request of the application.
+            /// </summary>
+            Planned
         }
 
         /// <summary>
@@ -82,6 +87,11 @@ namespace JalviBex.Tools
                 // unplanned rebooting because of malfunction
                 case Reason.Malfunction:
                     reasonCode = SHTDN_REASON_MAJOR_APPLICATION | SHTDN_REASON_MINOR_UNSTABLE;
+                    break;
+
+                // planned rebooting requested by the application
+                case Reason.Planned:
+                    reasonCode = SHTDN_REASON_FLAG_PLANNED | SHTDN_REASON_MAJOR_APPLICATION;
                     break;
             }
 

@@ -183,7 +183,7 @@ namespace JalviBex.Tools
             return RunFromExplorer(link, "", "", "open", 1);
         }
 
-        public static bool LaunchExecutable(string path, string args, string directory, string operation, int showCommand)
+        public static bool LaunchExecutable(string path, string args, string directory, string operation, int showCommand = 1)
         {
             _logger.Info("Launching " + path);
             _logger.Debug("Params: " + args);

@@ -78,8 +78,8 @@ namespace JalviBex.Tools
                 }
             }
 
-            // Throws for an empty host, including input like "h:" where only the port part is
-            // empty.
+            // Throws for an empty host, as for "u@" or ":80"; input like "h:" gives host "h" with
+            // an empty port.
             if (string.IsNullOrEmpty(host))
             {
                 throw new Exception("Empty host value");

@@ -65,10 +65,9 @@ namespace JalviBex.NLog
                     debuggerTarget.Layout = DefaultLayout;
                     config.AddTarget(debuggerTarget);
 
-                    // The debugger rule runs from the configured level up to Trace. NLog treats a
-                    // minimum above the maximum as an empty range, so only Verbose sends anything
-                    // to this target.
-                    config.AddRule(ToLogLevel(ccfConfig.Level), LogLevel.Trace, debuggerTarget, "*");
+                    // The debugger rule takes the configured level and everything above it, as
+                    // the file rule does.
+                    config.AddRule(ToLogLevel(ccfConfig.Level), LogLevel.Off, debuggerTarget, "*");
                 }
             }
 
