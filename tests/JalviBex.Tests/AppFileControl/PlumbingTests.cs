@@ -98,7 +98,7 @@ namespace JalviBex.Tests.AppFileControl
                 for (var i = 0; i < 100 && counter.Count < 3; i++)
                     Thread.Sleep(20);
             }
-            Thread.Sleep(50);
+            Thread.Sleep(500); // under Mono a callback already running may still finish after Dispose
             var count = counter.Count;
             Assert.True(count >= 3);
             Thread.Sleep(100);
