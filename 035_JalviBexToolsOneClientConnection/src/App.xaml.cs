@@ -102,7 +102,7 @@ namespace JalviBex.Tools.OneClient.ConnectionChecker
             catch (InvalidOperationException ex)
             {
                 _logger.Error("Cannot parse program startup options. Details: " + ex.Message);
-                Shutdown();
+                Shutdown(ExitCode.InvalidInputArguments);
 
                 return;
             }

@@ -65,12 +65,12 @@ namespace JalviBex.Tools.OneClient.ConnectionChecker
         }
 
         /// <summary>
-        /// With no user type the checks run in this process; otherwise they go over a named pipe to
+        /// The current user's checks run in this process; otherwise they go over a named pipe to
         /// the helper service.
         /// </summary>
         private static IConnectionCheckerContract CreateContract(UserType user)
         {
-            if (user == UserType.None)
+            if (user == UserType.CurrentUser)
             {
                 return new HelperAgent.ConnectionChecker();
             }

@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using JalviBex.Latebound;
 
 namespace JalviBex.Tools.OneClient.ConnectionChecker
@@ -8,7 +9,7 @@ namespace JalviBex.Tools.OneClient.ConnectionChecker
         {
             try
             {
-                if (Resources.FindResource(null, key) is string localizedString)
+                if (FindResource(key) is string localizedString)
                 {
                     return localizedString;
                 }
@@ -20,5 +21,11 @@ namespace JalviBex.Tools.OneClient.ConnectionChecker
             //key not found - return the marked key
             return string.Format("{0}{1}", '►', key);
         }
+
+        /// <summary>
+        /// Kept out of line so a failure to load the WPF resources comes inside the caller's try.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static object FindResource(string key) => Resources.FindResource(null, key);
     }
 }

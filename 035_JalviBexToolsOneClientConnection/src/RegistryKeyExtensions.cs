@@ -35,7 +35,7 @@ namespace JalviBex.Tools.OneClient.ConnectionChecker
         }
 
         public static bool TryGetValue<T>(
-            RegistryHive hive,
+            this RegistryHive hive,
             string subKey,
             string valueName,
             out T result,

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using JalviBex.Api;
 using JalviBex.Tools.OneClient.ConnectionChecker.Model;
+using Environment = JalviBex.Tools.OneClient.ConnectionChecker.Model.Environment;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

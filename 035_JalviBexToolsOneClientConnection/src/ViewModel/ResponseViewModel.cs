@@ -125,7 +125,7 @@ namespace JalviBex.Tools.OneClient.ConnectionChecker.ViewModel
         {
             var selectedServices = _data.SelectedServices.Any()
                 ? _data.SelectedServices
-                : _data.Services.Concat(_data.CustomEndPoints.Select(e => new Service(null, e)));
+                : _data.Services.Concat(_data.CustomEndPoints.Select(e => new Service(null, new[] { e })));
             SelectedUsers = (_data.SelectedUsers.Any()
                 ? _data.SelectedUsers
                 : UserTypeExtensions.AllUsers).ToArray();
