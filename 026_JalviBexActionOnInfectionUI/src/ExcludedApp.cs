@@ -118,13 +118,6 @@ namespace JalviBex.ActionOnInfectionUI
 
         public static bool operator !=(ExcludedApp one, ExcludedApp other)
         {
-            // With one null and other non-null this returns false, although == also returns false
-            // for that pair.
-            if ((object)one == null && (object)other != null)
-            {
-                return false;
-            }
-
             return !(one == other);
         }
 

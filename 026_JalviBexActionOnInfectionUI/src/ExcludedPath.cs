@@ -101,13 +101,6 @@ namespace JalviBex.ActionOnInfectionUI
 
         public static bool operator !=(ExcludedPath one, ExcludedPath other)
         {
-            // Returns false when only the left operand is null, the same result == gives for that
-            // pair.
-            if ((object)one == null && (object)other != null)
-            {
-                return false;
-            }
-
             return !(one == other);
         }
 

@@ -21,15 +21,15 @@ namespace JalviBex.ActionOnInfectionUI
         }
 
         /// <summary>
-        /// A missing setting counts as changeable; otherwise it needs Modifiable and must not be
-        /// Locked.
+        /// A missing setting counts as changeable; otherwise it needs CanModify and must not be
+        /// ReadOnly.
         /// </summary>
         private bool CanChangeCosmosValue(string settingName)
         {
             try
             {
                 var setFlag = _settings.GetFlags(settingName);
-                return (setFlag & SettingFlag.Modifiable) == SettingFlag.Modifiable && (setFlag & SettingFlag.Locked) != SettingFlag.Locked;
+                return (setFlag & SettingFlag.CanModify) == SettingFlag.CanModify && (setFlag & SettingFlag.ReadOnly) != SettingFlag.ReadOnly;
             }
             catch (SettingNotFoundException)
             {

@@ -20,13 +20,13 @@ namespace JalviBex.UI.SoftwareUpdater.BlockingProcesses {
             if(!guard.IsFirstInstance) {
               logger.Info("An instance was already open.");
               guard.SendActivateRequest();
-              return (int)ExitCode.AlreadyOpen;
+              return (int)ExitCode.AlreadyOpened;
             }
 
             // Check if user has permissions to see window.
             if(canUserSeeWindow() == false) {
               logger.Info("User cannot see the window due to notification policy");
-              return (int)ExitCode.CannotSeeWindow;
+              return (int)ExitCode.UserCannotSeeWindowDueToNotificationPolicy;
             }
 
             var app = new App();

@@ -150,6 +150,11 @@ namespace JalviBex.UI.SoftwareUpdater.BlockingProcesses {
         var agentApi = new AgentApi();
         // Resumes on the UI thread so the bound collection can be changed safely.
         var blockingProcesses = await agentApi.GetBlockingProcesses().ConfigureAwait(true);
+        // The window may have closed (and disposed this view model) while the request was pending.
+        if (_updateListTimer == null)
+        {
+          return;
+        }
         var newPendingUpdates = CreatePendingUpdates(blockingProcesses);
 
         if (IsPendingUpdatesListChanged(newPendingUpdates, PendingUpdates) == true)
