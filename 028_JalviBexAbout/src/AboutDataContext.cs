@@ -39,7 +39,7 @@ namespace JalviBex.About
         private readonly Dispatcher _dispatcher = Dispatcher.FromThread(Thread.CurrentThread);
 
         private ISettings _settings = null;
-        private readonly SubscriptionId _subscriptionId = null;
+        private readonly SubscriptionId _subscriptionId;
 
         /// <summary>
         /// Read product subscription information from COSMOS
@@ -154,6 +154,7 @@ namespace JalviBex.About
             if (_dispatcher != null && !_dispatcher.CheckAccess())
             {
                 _dispatcher.Invoke(() => RaisePropertyChanged(nameof(ProductSubscription)));
+                return;
             }
 
             RaisePropertyChanged(nameof(ProductSubscription));

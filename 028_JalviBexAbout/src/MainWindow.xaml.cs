@@ -23,6 +23,13 @@ namespace JalviBex.About
             DataContext = new AboutDataContext(this);
         }
 
+        protected override void OnClosed(EventArgs e)
+        {
+            // Unsubscribes from the product id setting and releases the settings instance.
+            (DataContext as IDisposable)?.Dispose();
+            base.OnClosed(e);
+        }
+
         private void CommandBinding_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             Close();
