@@ -38,7 +38,7 @@ namespace JalviBex.BankingUI
 
         public App()
         {
-            _ipcClient = new IpcClient("prilarix", IpcChannelOwner.Server);
+            _ipcClient = new IpcClient("prilarix", IpcChannelOwner.Administrator);
             
             InitializeComponent();
 
@@ -180,6 +180,12 @@ namespace JalviBex.BankingUI
             {             
                 window.RaiseEvent(new RoutedEventArgs(CloseRequestedEvent));
             }
+        }
+
+        protected override void OnExit(ExitEventArgs e)
+        {
+            Dispose();
+            base.OnExit(e);
         }
 
         #region IDisposable

@@ -1,4 +1,3 @@
-using JalviBex.IdentityGuard.Ipc.Banking;
 using JalviBex.SDS.Banking;
 using System;
 using System.ComponentModel;

@@ -104,12 +104,12 @@ namespace JalviBex.WebsitesUI
             // Every launch must use this same name, or instances would not detect each other.
             _guard = new SingleInstanceGuard("16D26358152A4B42838C8D7A2CC3D7CD");
 
-            // The Allow value is forwarded as is, even when empty; the receiving window ignores
-            // empty data.
+            // The Allow value is forwarded even when empty, and a missing one is sent as empty;
+            // the receiving window ignores empty data.
             if (!_guard.IsFirstInstance)
             {
                 // Pass activation to active instance.
-                WindowMessages.SendCopyData(BrileTroUserDataId, _programOptions.Allow);
+                WindowMessages.SendCopyData(BrileTroUserDataId, _programOptions.Allow ?? string.Empty);
                 _logger.Debug("An instance of this application is already running");
                 this.Shutdown();
                 return;

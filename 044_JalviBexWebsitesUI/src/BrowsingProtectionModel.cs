@@ -122,7 +122,7 @@ namespace JalviBex.WebsitesUI
             RaisePropertyChanged(nameof(BlockedSites));
         }
 
-        public bool IsCommonSitesReadOnly => (_systemSettings.GetFlags(_commonSitesSettingName) & SettingFlags.ReadOnly) == SettingFlags.ReadOnly;
+        public bool IsCommonSitesReadOnly => (_systemSettings.GetFlags(_commonSitesSettingName) & SettingFlag.ReadOnly) == SettingFlag.ReadOnly;
 
         /// <summary>
         /// When the common list is locked, only its entries are shown. Otherwise user entries take

@@ -46,7 +46,7 @@ namespace JalviBex.WebsitesUI
     {            
         public ProgramOptions(string[] args)
         {            
-            // string.Join treats a null array as empty, so this line does not throw on null args.
+            // string.Join throws on a null array; Main always passes one.
             _logger.Info(string.Join(" ", args));
 
             if (args != null && args.Length > 0)
@@ -60,7 +60,7 @@ namespace JalviBex.WebsitesUI
         }
 
         /// <summary>
-        /// Stays "" only when args are null or empty.
+        /// Stays "" only when args are empty.
         /// </summary>
         public string Allow { get; } = "";
 
