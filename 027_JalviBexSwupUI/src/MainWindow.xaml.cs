@@ -28,7 +28,7 @@ namespace JalviBex.SwupUI
                 DataContext = ConstructViewModel();
             },
             ResourcesHelper.LoadString("SwupUI.ErrorMessage_ApplicationStartFailed"),
-            throwOnException: true);
+            rethrow: true);
         }
 
         /// <summary>
@@ -80,7 +80,7 @@ namespace JalviBex.SwupUI
             _disposables.Add(cosmosApi);
 
             // Both refreshers and the settings wrappers share this single caching wrapper.
-            var cachingCosmosApi = new CachingSettingsApi(cosmosApi, shouldStopCaching: true);
+            var cachingCosmosApi = new CachingSettingsApi(cosmosApi, true);
 
             var swupMiscSettings = new SwupMiscSettings(cachingCosmosApi);
             var swupPmProxySettings = new SwupPmProxySettings(cachingCosmosApi);
@@ -100,16 +100,16 @@ namespace JalviBex.SwupUI
                 operatingSystemServices,
                 canExecuteInfoProvider);
 
-            // The requested list does not auto-select its first item; the available list below
-            // does.
+            // The installations list is not selectable and shows each update's status; the
+            // to-install list below is selectable and shows none.
             var updateListVm = new UpdateListViewModel(
                 updateListRefresher,
                 swupAgentRunner,
                 operatingSystemServices,
                 _errorReporter,
                 canExecuteInfoProvider,
-                shouldSelectFirstAutomatically: false,
-                isInstallationRequestedList: true);
+                areUpdatesSelectable: false,
+                updatesMightHaveStatus: true);
 
             // Available update list viewmodel
 
@@ -126,8 +126,8 @@ namespace JalviBex.SwupUI
                 operatingSystemServices,
                 _errorReporter,
                 canExecuteInfoProvider,
-                shouldSelectFirstAutomatically: true,
-                isInstallationRequestedList: false);
+                areUpdatesSelectable: true,
+                updatesMightHaveStatus: false);
 
             // Main window viewmodel
 

@@ -31,7 +31,7 @@ namespace JalviBex.SwupUI
         {
             if (exitCode != SuccessExitCode)
             {
-                var errorMessage = ResourcesHelper.LoadString("ErrorMessage_RebootRequestFailed");
+                var errorMessage = ResourcesHelper.LoadString("SwupUI.ErrorMessage_RebootRequestFailed");
                 var errorText = $"{errorMessage}\n{ResourcesHelper.LoadString("SwupUI.ErrorCodeLabel")} {exitCode}";
                 _errorReporter.ReportError(errorText);
             }

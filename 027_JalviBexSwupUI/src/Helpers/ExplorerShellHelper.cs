@@ -9,7 +9,7 @@ namespace JalviBex.SwupUI.Helpers
         /// The file is launched by name with its folder as the working directory; failure becomes
         /// InvalidOperationException.
         /// </summary>
-        public static void Open(string filePath)
+        public static void Open(this string filePath)
         {
             var fileName = Path.GetFileName(filePath);
             var currentDirectory = Path.GetDirectoryName(filePath);

@@ -7,9 +7,6 @@ namespace JalviBex.SwupUI.Helpers
 {
     internal static class UpdateItemExtensions
     {
-        private static readonly IValueConverter UpdateSeverityConverter = new UpdateSeverityConverter();
-        private static readonly IValueConverter UpdateCategoryConverter = new UpdateCategoryConverter();
-
         public static bool IsServicePack(this UpdateItem updateItem)
         {
             return updateItem.Category == (int)UpdateCategory.ServicePack;
@@ -56,13 +53,15 @@ namespace JalviBex.SwupUI.Helpers
 
         private static string ConvertSeverity(int severity)
         {
-            return (string)UpdateSeverityConverter.Convert(
+            IValueConverter updateSeverityConverter = new UpdateSeverityConverter();
+            return (string)updateSeverityConverter.Convert(
                 severity, typeof(string), parameter: null, System.Globalization.CultureInfo.CurrentCulture);
         }
 
         private static string ConvertCategory(int category)
         {
-            return (string)UpdateCategoryConverter.Convert(
+            IValueConverter updateCategoryConverter = new UpdateCategoryConverter();
+            return (string)updateCategoryConverter.Convert(
                 category, typeof(string), parameter: null, System.Globalization.CultureInfo.CurrentCulture);
         }
 

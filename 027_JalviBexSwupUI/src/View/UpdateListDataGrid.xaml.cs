@@ -96,7 +96,7 @@ namespace JalviBex.SwupUI.View
 
             // Listens on the default view of the grid items, so every replace, add or clear from
             // the one-second refresh re-evaluates the header box.
-            var view = (System.Windows.Data.CollectionView)System.Windows.Data.CollectionViewSource.GetDefaultView(this.updateListDataGrid.Items);
+            var view = (System.Collections.Specialized.INotifyCollectionChanged)System.Windows.Data.CollectionViewSource.GetDefaultView(this.updateListDataGrid.Items);
 
             view.CollectionChanged += this.OnDataGridItemsSourceChanged;
             this._wasSubscribedOnItemSource = true;

@@ -10,7 +10,7 @@ namespace JalviBex.SwupUI.ViewModel
     using JalviBex.SwupUI.Helpers;
     using JalviBex.SwupUI.Model;
     using JalviBex.Tools;
-    using JalviBex.Wpf.Commands;
+    using ElevateCurrentApplicationCommand = JalviBex.Wpf.Commands.ElevateCurrentApplicationCommand;
 
     /// <summary>
     /// View model for the "root" UI that is loaded with the app.
@@ -109,7 +109,7 @@ namespace JalviBex.SwupUI.ViewModel
 
         public bool IsAdministrator { get; }
 
-        public string FilteringText { get; set; }
+        public string FilteringText { get; set; } = string.Empty;
 
         public bool IsRebootRequired
         {
@@ -264,8 +264,6 @@ namespace JalviBex.SwupUI.ViewModel
         {
             this._errorReporter.WithErrorHandling(() =>
             {
-                // Throws when FilteringText is still null; the error reporter then handles the
-                // exception, so on such a tick the lists are not refreshed.
                 var filteringText = this.FilteringText.Trim();
 
                 this.UpdateInstallations.RefreshUpdateList(filteringText);
