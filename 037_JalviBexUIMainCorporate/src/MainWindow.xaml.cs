@@ -234,7 +234,7 @@ namespace JalviBex.UI.Main.Corporate
                         cosmos = _cosmos;
                     }
 
-                    _settings = new CachingSettingsApi(new SettingsApi(cosmos), abortIfPreviousFailedToSubscribe: true);
+                    _settings = new CachingSettingsApi(new SettingsApi(cosmos), true);
 
                     var setupDone = _settings.GetValue<bool>(_setupDoneSettingName, false);
 

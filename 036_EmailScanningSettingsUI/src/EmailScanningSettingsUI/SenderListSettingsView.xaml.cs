@@ -1,6 +1,6 @@
 using System.Windows.Controls;
 using System.Windows.Input;
-using EmailScanningSettingsUI.Model;
+using JalviBex.EmailScanningSettings.UI.Model;
 
 namespace EmailScanningSettingsUI {
     /// <summary>

@@ -128,7 +128,7 @@ namespace JalviBex.UI.Main.Corporate.ViewModel
             Statuses.Add(new Status.UpdatesStatusInfo(settings));
             Statuses.Add(new Status.LicenseStatusInfo(settings));
             Statuses.Add(new Status.RadarStatusInfo(settings));
-            Statuses.Add(new Status.NetworkIsolationStatusInfo(settings, forceStatus: true));
+            Statuses.Add(new Status.NetworkIsolationStatusInfo(settings, showOnlyOnIsolation: true));
             Statuses.Add(new Status.NetworkLocationStatusInfo(settings));
             Statuses.Add(new Status.LicenseNotifierStatusInfo(settings));
         }

@@ -208,7 +208,7 @@ namespace JalviBex.UI.Main.Corporate.ViewModel.Status
                 {
                     // A missing setting counts as not read-only; any other read error is logged
                     // and gives null, which shows NotAvailable.
-                    return (Settings.GetFlags(_enabledSettingName) & CosmosFlags.ReadOnly) == CosmosFlags.ReadOnly;
+                    return (Settings.GetFlags(_enabledSettingName) & SettingFlag.ReadOnly) == SettingFlag.ReadOnly;
                 }
                 catch (SettingNotFoundException)
                 {

@@ -1,3 +1,4 @@
+using JalviBex.Api;
 using JalviBex.Tools;
 using JalviBex.Wpf.Commands;
 using NLog;

@@ -1,6 +1,5 @@
 using JalviBex.Api;
 using JalviBex.UI.Main.Corporate.ViewModel;
-using JalviBex.Utility;
 using NLog;
 using System;
 using System.Windows;

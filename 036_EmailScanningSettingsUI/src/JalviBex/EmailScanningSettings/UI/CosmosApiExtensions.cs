@@ -30,7 +30,7 @@ namespace JalviBex.EmailScanningSettings.UI
             {
                 // Only the not-set error code maps to the default. Any other error code
                 // propagates.
-                if (ex.ErrorCode == CosmosErrorCode.SETTING_VALUE_IS_NOT_SET)
+                if (ex.ErrorCode == CosmosErrorCode.NotFound)
                     return defaultValue;
                 throw;
             }

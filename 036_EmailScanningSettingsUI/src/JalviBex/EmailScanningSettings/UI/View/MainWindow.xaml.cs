@@ -31,6 +31,7 @@ namespace JalviBex.EmailScanningSettings.UI.View
             // go through SpApi.
             _cosmosApi = new CosmosApi(CosmosScope.System, "EmailScanningSettings.UI");
             _spApi = new SpApi();
+            _spApi.Connect();
             var errorReporter = new ErrorReporter(this);
             var resourceLoader = new ResourceLoader();
 

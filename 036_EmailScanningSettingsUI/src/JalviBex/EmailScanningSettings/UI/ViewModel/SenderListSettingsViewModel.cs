@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using JalviBex.EmailScanningSettings.UI.Model;
+using JalviBex.Wpf.Commands;
 using NLog;
 
 namespace JalviBex.EmailScanningSettings.UI.ViewModel
