@@ -176,7 +176,7 @@ namespace JalviBex.ScanWizard
         {            
             ScanAPIConfig.ScanType = Options.ScanningType;
 
-            if (ScanAPIConfig.ScanType == ScanApiScanType.SCAPI_SCANTYPE_PATHS)
+            if (ScanAPIConfig.ScanType == ScanApiScanType.Folder)
             {
                 // A paths scan with zero targets has nothing to scan, so initialization fails.
                 if (Options.Targets.Count == 0)
@@ -198,35 +198,35 @@ namespace JalviBex.ScanWizard
             
             var valueFromSettings = settings.GetValue<string>("windows.manual_scanning.action_on_infection", "");
             // Matching is exact and case-sensitive. A missing key or an unknown value maps to
-            // SCAPI_CLEANING_NONE.
+            // Empty.
             switch (valueFromSettings)
             {
                 case "delete_automatically":
-                    ScanAPIConfig.AutomaticCleaningAction = ScanApiCleaningAction.SCAPI_CLEANING_DELETE;
+                    ScanAPIConfig.AutomaticCleaningAction = ScanApiCleaningAction.DeleteAutomatically;
                     break;
 
                 case "rename_automatically": // Isolate
-                    ScanAPIConfig.AutomaticCleaningAction = ScanApiCleaningAction.SCAPI_CLEANING_RENAME;
+                    ScanAPIConfig.AutomaticCleaningAction = ScanApiCleaningAction.RenameAutomatically;
                     break;
 
                 case "clean_automatically":
-                    ScanAPIConfig.AutomaticCleaningAction = ScanApiCleaningAction.SCAPI_CLEANING_DISINFECT;
+                    ScanAPIConfig.AutomaticCleaningAction = ScanApiCleaningAction.CleanAutomatically;
                     break;
 
                 case "quarantine_automatically":
-                    ScanAPIConfig.AutomaticCleaningAction = ScanApiCleaningAction.SCAPI_CLEANING_QUARANTINE;
+                    ScanAPIConfig.AutomaticCleaningAction = ScanApiCleaningAction.QuarantineAutomatically;
                     break;
 
                 case "ask_after_scan":
-                    ScanAPIConfig.AutomaticCleaningAction = ScanApiCleaningAction.SCAPI_CLEANING_ASK_AFTER_SCAN;
+                    ScanAPIConfig.AutomaticCleaningAction = ScanApiCleaningAction.AskAfterScan;
                     break;
 
                 case "report_only": // Detect Only
-                    ScanAPIConfig.AutomaticCleaningAction = ScanApiCleaningAction.SCAPI_CLEANING_REPORT;
+                    ScanAPIConfig.AutomaticCleaningAction = ScanApiCleaningAction.ReportOnly;
                     break;
 
                 default:
-                    ScanAPIConfig.AutomaticCleaningAction = ScanApiCleaningAction.SCAPI_CLEANING_NONE;
+                    ScanAPIConfig.AutomaticCleaningAction = ScanApiCleaningAction.Empty;
                     break;
             }
 
@@ -260,13 +260,13 @@ namespace JalviBex.ScanWizard
             // Scan types other than these three send no event.
             switch (Options.ScanningType)
             {
-                case ScanApiScanType.SCAPI_SCANTYPE_FULL:
+                case ScanApiScanType.Full:
                     eventName = "scan_full_computer_event";
                     break;
-                case ScanApiScanType.SCAPI_SCANTYPE_QUICK:
+                case ScanApiScanType.Quick:
                     eventName = "scan_virus_and_spyware_event";
                     break;
-                case ScanApiScanType.SCAPI_SCANTYPE_PATHS:
+                case ScanApiScanType.Folder:
                     eventName = "scan_chosen_target_event";
                     break;
             }

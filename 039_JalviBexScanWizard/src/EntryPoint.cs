@@ -83,7 +83,7 @@ namespace JalviBex.ScanWizard
                                 if (app.InitializeScanningParameters(args))
                                 {
                                     app.InitializeComponent();
-                                    app.Run();
+                                    return app.Run();
                                 }
                             }
                             break;

@@ -229,7 +229,7 @@ namespace JalviBex.ScanWizard
         private bool ExcludeInfections(List<ExcludedApp> infections)
         {
             bool result = false;
-            // Runs in the already elevated process; a NotPrivileged error means elevation was
+            // Runs in the already elevated process; an AccessDenied error means elevation was
             // refused and is treated as cancellation.
             try
             {
@@ -241,7 +241,7 @@ namespace JalviBex.ScanWizard
             }
             catch (CosmosException ex)
             {
-                if (ex.ErrorCode == CosmosErrorCode.NotPrivileged)
+                if (ex.ErrorCode == CosmosErrorCode.AccessDenied)
                 {
                     _logger.Info("User cancelled elevation");
                 }	

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using OneClient.Api;
 
 using Newtonsoft.Json;
 using NLog;

@@ -30,11 +30,11 @@ namespace JalviBex.ScanWizard {
             if (e == null) {
                 throw new ArgumentNullException(nameof(e));
             }
-            // Any progress event other than ScanEnd or ScanAbort turns deferral back on, so a new
+            // Any progress event other than Done or Error turns deferral back on, so a new
             // scan blocks updates again.
             switch (e.Type) {
-                case ScanProgressEventType.ScanEnd:
-                case ScanProgressEventType.ScanAbort:
+                case ScanProgressEventType.Done:
+                case ScanProgressEventType.Error:
                     Prevent = false;
                     break;
                 default:

@@ -61,7 +61,7 @@ namespace JalviBex.ScanWizard
         {
             // These defaults apply even when no arguments are given.
             UIMode = ScanMode.ScanWizard;
-            ScanningType = ScanApiScanType.ScanMalware;
+            ScanningType = ScanApiScanType.Quick;
 
             // Only the first occurrence of each option counts, because FirstOrDefault stops at the
             // first match.
@@ -90,15 +90,15 @@ namespace JalviBex.ScanWizard
                 // scan type handling
                 if (!String.IsNullOrEmpty(scanTypeTemp))
                 {
-                    // A scan type value that is not recognised leaves the ScanMalware default in
+                    // A scan type value that is not recognised leaves the Quick default in
                     // place.
                     if (scanTypeTemp.Equals(_fullScanId, StringComparison.OrdinalIgnoreCase))
                     {
-                        ScanningType = ScanApiScanType.ScanAll;
+                        ScanningType = ScanApiScanType.Full;
                     }
                     else if (scanTypeTemp.Equals(_folderScanId, StringComparison.OrdinalIgnoreCase))
                     {
-                        ScanningType = ScanApiScanType.ScanFolders;
+                        ScanningType = ScanApiScanType.Folder;
                     }
                 }
 

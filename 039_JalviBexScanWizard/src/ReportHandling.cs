@@ -1,5 +1,4 @@
 using JalviBex.Api;
-using JalviBex.Scan.Api;
 using System.Windows;
 
 namespace JalviBex.ScanWizard

@@ -27,14 +27,14 @@ namespace JalviBex.ScanWizard {
         /// </summary>
         public void Create(string eventType, Uri reportUrl = null) {
             if (!String.IsNullOrEmpty(eventType)) {
-                FsEvent ev = CreateFsEvent(eventType, GetImportanceFromType(eventType), EventCategory.SecurityThreats);
+                FsEvent ev = CreateFsEvent(eventType, GetImportanceFromType(eventType), EventCategory.Security);
 
                 if (reportUrl != null) {
                     try {
                         // Catching UriFormatException here guards the conversion of the report
                         // address to a string and the creation of the action.
                         String uri = reportUrl.ToString();
-                        var action = new EventAction(EventActionType.Web, EventActionFlags.None, uri, String.Empty);
+                        var action = new EventAction(EventActionType.Link, EventActionFlags.None, uri, String.Empty);
 
                         ev.Action = action;
                     }
@@ -72,18 +72,18 @@ namespace JalviBex.ScanWizard {
         }
 
         /// <summary>
-        /// A clean result is marked High. Infections and cleaning problems are Medium. START,
-        /// cancel, could-not-start and unknown types are Low.
+        /// A clean result is marked OK. Infections and cleaning problems are Warning. START,
+        /// cancel, could-not-start and unknown types are Info.
         /// </summary>
         private static EventImportance GetImportanceFromType(String eventType) {
             if (eventType == END_CLEAN) {
-                return EventImportance.High;
+                return EventImportance.OK;
             }
             else if (eventType == END_INFECTIONS || eventType == END_SKIPPED_CLEANING || eventType == END_CLEANING_ISSUES) {
-                return EventImportance.Medium;
+                return EventImportance.Warning;
             }
 
-            return EventImportance.Low;
+            return EventImportance.Info;
         }
     }
 }

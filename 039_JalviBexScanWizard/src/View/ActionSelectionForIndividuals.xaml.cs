@@ -26,7 +26,7 @@ namespace JalviBex.ScanWizard.View
 		private void OnModifyAction(object sender, EventArgs e)
 		{
             _logger.Debug("OnModifyAction");
-            // The combo box binds SelectedAction with UpdateSourceTrigger=Explicit, so the chosen
+            // The combo box binds DefaultAction with UpdateSourceTrigger=Explicit, so the chosen
             // action is written to the Infection only here, on OK.
             var be = PossibleActionsComboBox.GetBindingExpression(Selector.SelectedValueProperty);
             be.UpdateSource();
@@ -36,7 +36,7 @@ namespace JalviBex.ScanWizard.View
 		private void OnCancel(object sender, EventArgs e)
 		{
             _logger.Debug("OnCancel");
-            // Pushing the stored SelectedAction back into the combo box undoes any selection the
+            // Pushing the stored DefaultAction back into the combo box undoes any selection the
             // user made before cancelling.
             var be = PossibleActionsComboBox.GetBindingExpression(Selector.SelectedValueProperty);
             be.UpdateTarget();

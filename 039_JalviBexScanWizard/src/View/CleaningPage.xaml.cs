@@ -172,7 +172,7 @@ namespace JalviBex.ScanWizard.View
                 ProgressAnimation(Convert.ToUInt32(ScanTaskData.CleaningProgress.Percentage));
             }
 
-            if (e.Type == ScanProgressEventType.CleaningFinished)
+            if (e.Type == ScanProgressEventType.CleaningDone)
             {
                 _cleaningSB.SetSpeedRatio(this, GetEndSpeedRatio());
                 ThreadPool.QueueUserWorkItem(WaitStoryboardDone);

@@ -1,8 +1,6 @@
 using JalviBex.Latebound;
 using JalviBex.Api;
-using JalviBex.ScanWizard.Logging;
 using JalviBex.ScanWizard.ScanApiHandlers;
-using JalviBex.ScanWizard.Util;
 using JalviBex.ScanWizard.ViewModel;
 using JalviBex.Styles;
 using Newtonsoft.Json;
@@ -373,7 +371,7 @@ namespace JalviBex.ScanWizard.View
             if (CurrentScanningPhase == ScanningPhase.Initial)
             {
                 // First message which contains scan type
-                if (CurrentScanType == JalviBex.Api.ScanApiScanType.File)
+                if (CurrentScanType == JalviBex.Api.ScanApiScanType.Folder)
                 {
                     InitFileScan();
                 }
@@ -497,12 +495,12 @@ namespace JalviBex.ScanWizard.View
                 return;
             }
 
-            // Any result other than Success or Aborted marks the scan as incomplete for later
+            // Any result other than Completed or Cancelled marks the scan as incomplete for later
             // pages.
             switch (scanStatus.Result)
             {
-                case ScanResult.Success:
-                case ScanResult.Aborted:
+                case ScanResult.Completed:
+                case ScanResult.Cancelled:
                     break;
                 default:
                     (Application.Current as App).ScanTaskData.IncompleteScan = true;
@@ -564,13 +562,13 @@ namespace JalviBex.ScanWizard.View
         {
             switch (e.Type)
             {
-                case ScanProgressEventType.File:
+                case ScanProgressEventType.Progress:
                     HandleScanProgress(e);
                     break;
                 case ScanProgressEventType.Infections:
                     HandleScanInfections(e);
                     break;
-                case ScanProgressEventType.DebugInfo:
+                case ScanProgressEventType.Unknwon:
                     break;
                 case ScanProgressEventType.Done:
                     HandleScanDone(e);
@@ -720,7 +718,7 @@ namespace JalviBex.ScanWizard.View
             // configured; otherwise the results page is shown.
             switch (cleaningAction)
             {
-                case ScanApiCleaningAction.Undefined:
+                case ScanApiCleaningAction.AskAfterScan:
                     _logger.Info("Navigate to InfectionPage");
                     NavigationService.Navigate(new InfectionPage(_scanEvent));
                     break;
@@ -1003,7 +1001,7 @@ namespace JalviBex.ScanWizard.View
         {
             var newFill = new SolidColorBrush { Color = (Color)FindResource("Color.FileScan") };
             var apiScanType = (Application.Current as App).ScanAPIConfig.ScanType;
-            if (apiScanType == ScanApiScanType.File)
+            if (apiScanType == ScanApiScanType.Folder)
             {
                 CreateSector(ref _fileScanDonut, ref _fileScanDonutWhite, 99.999, _currentRotation, newFill, _fileScanSB);
             }
@@ -1072,7 +1070,7 @@ namespace JalviBex.ScanWizard.View
             if (isDisplayed)
             {
                 var apiScanType = (Application.Current as App).ScanAPIConfig.ScanType;
-                if (apiScanType != ScanApiScanType.File)
+                if (apiScanType != ScanApiScanType.Folder)
                 {
                     StartSystemAndFileLabelsAnimation();
                 }
