@@ -1,27 +1,13 @@
-using System;
-using System.Globalization;
-using System.Linq;
-using System.Windows;
-using System.Windows.Data;
-
 namespace JalviBex.Wpf.Converters
 {
     /// <summary>
     /// Visible while the protection state (the product status string, e.g. "ExpiredAndDisabled")
     /// tells that protection is disabled; otherwise Collapsed.
     /// </summary>
-    public class ProtectionStateToVisibilityConverterDisabled : IValueConverter
+    public class ProtectionStateToVisibilityConverterDisabled : ProtectionStateToVisibilityConverterExpired
     {
-        private static readonly string[] _visibleStates = { "AllSecurityDisabled", "ExpiredAndDisabled" };
-
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        public ProtectionStateToVisibilityConverterDisabled() : base("AllSecurityDisabled", "ExpiredAndDisabled")
         {
-            return value is string state && _visibleStates.Contains(state) ? Visibility.Visible : Visibility.Collapsed;
-        }
-
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            throw new NotSupportedException();
         }
     }
 }

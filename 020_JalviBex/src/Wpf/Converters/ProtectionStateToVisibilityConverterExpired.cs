@@ -12,7 +12,16 @@ namespace JalviBex.Wpf.Converters
     /// </summary>
     public class ProtectionStateToVisibilityConverterExpired : IValueConverter
     {
-        private static readonly string[] _visibleStates = { "Expired", "ExpiredAndDisabled" };
+        private readonly string[] _visibleStates;
+
+        public ProtectionStateToVisibilityConverterExpired() : this("Expired", "ExpiredAndDisabled")
+        {
+        }
+
+        protected ProtectionStateToVisibilityConverterExpired(params string[] visibleStates)
+        {
+            _visibleStates = visibleStates;
+        }
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {

@@ -11,6 +11,17 @@ namespace JalviBex.Wpf.Converters
     /// </summary>
     public class UnixTimestampToFriendlyDateTimeConverter : IValueConverter
     {
+        private readonly string _format;
+
+        public UnixTimestampToFriendlyDateTimeConverter() : this("g")
+        {
+        }
+
+        protected UnixTimestampToFriendlyDateTimeConverter(string format)
+        {
+            _format = format;
+        }
+
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             long seconds;
@@ -29,7 +40,7 @@ namespace JalviBex.Wpf.Converters
             }
 
             var localTime = DateTimeOffset.FromUnixTimeSeconds(seconds).LocalDateTime;
-            return localTime.ToString("g", culture ?? CultureInfo.CurrentCulture);
+            return localTime.ToString(_format, culture ?? CultureInfo.CurrentCulture);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
