@@ -11,24 +11,8 @@ namespace JalviBex.Tests.Api
     /// CosmosApi and DatapipelineApi against the native stand-in, each test in its own data folder.
     /// </summary>
     [Collection("Serial")]
-    public class CosmosTests : IDisposable
+    public class CosmosTests : StubDataTests
     {
-        private const string DataVariable = "JALVIBEX_STUB_DATA";
-        private readonly string _previous = Environment.GetEnvironmentVariable(DataVariable);
-        private readonly string _root = Path.Combine(Path.GetTempPath(), "jb-api-" + Guid.NewGuid().ToString("N"));
-
-        public CosmosTests()
-        {
-            Directory.CreateDirectory(_root);
-            Environment.SetEnvironmentVariable(DataVariable, _root);
-        }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable(DataVariable, _previous);
-            Directory.Delete(_root, true);
-        }
-
         [Fact]
         public void TypedValuesRoundTrip()
         {

@@ -8,25 +8,10 @@ namespace JalviBex.Tests.EmailMainCorporate
 {
     /// <summary>036's settings-store parts against the native stand-in, in their own data folder.</summary>
     [Collection("Serial")]
-    public class EmailScanningStoreTests : IDisposable
+    public class EmailScanningStoreTests : StubDataTests
     {
-        private const string DataVariable = "JALVIBEX_STUB_DATA";
         private const string Status = "status.windows.email_scanning.spam_control.enabled";
         private const string Enabled = "windows.email_scanning.spam_control.enabled";
-        private readonly string _previous = Environment.GetEnvironmentVariable(DataVariable);
-        private readonly string _root = Path.Combine(Path.GetTempPath(), "jb-email-" + Guid.NewGuid().ToString("N"));
-
-        public EmailScanningStoreTests()
-        {
-            Directory.CreateDirectory(_root);
-            Environment.SetEnvironmentVariable(DataVariable, _root);
-        }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable(DataVariable, _previous);
-            Directory.Delete(_root, true);
-        }
 
         [Fact]
         public void MissingValuesReadAsDefault()

@@ -44,22 +44,11 @@ namespace JalviBex.Tests.InfectionBlocking
     /// EntryPoint.canUserSeeWindow reads the policy through its own CosmosApi, here the native stand-in.
     /// </summary>
     [Collection("Serial")]
-    public class BlockingProcessesPolicyTests : IDisposable
+    public class BlockingProcessesPolicyTests : StubDataTests
     {
-        private const string DataVariable = "JALVIBEX_STUB_DATA";
-        private readonly string _previous = Environment.GetEnvironmentVariable(DataVariable);
-        private readonly string _root = Path.Combine(Path.GetTempPath(), "jb-block-" + Guid.NewGuid().ToString("N"));
-
         public BlockingProcessesPolicyTests()
         {
             Directory.CreateDirectory(Path.Combine(_root, "system"));
-            Environment.SetEnvironmentVariable(DataVariable, _root);
-        }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable(DataVariable, _previous);
-            Directory.Delete(_root, true);
         }
 
         [Theory]

@@ -53,24 +53,8 @@ namespace JalviBex.Tests.WpfLibraries
     /// DataPipelineTelemetrySender through DatapipelineApi and the native stand-in, in its own data folder.
     /// </summary>
     [Collection("Serial")]
-    public class DataPipelineTelemetrySenderTests : IDisposable
+    public class DataPipelineTelemetrySenderTests : StubDataTests
     {
-        private const string DataVariable = "JALVIBEX_STUB_DATA";
-        private readonly string _previous = Environment.GetEnvironmentVariable(DataVariable);
-        private readonly string _root = Path.Combine(Path.GetTempPath(), "jb-wpflibs-" + Guid.NewGuid().ToString("N"));
-
-        public DataPipelineTelemetrySenderTests()
-        {
-            Directory.CreateDirectory(_root);
-            Environment.SetEnvironmentVariable(DataVariable, _root);
-        }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable(DataVariable, _previous);
-            Directory.Delete(_root, true);
-        }
-
         private string[] Lines()
         {
             var path = Path.Combine(_root, "telemetry.log");
