@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -26,27 +25,7 @@ namespace JalviBex.Tests.Radar
 
         private int Run(string args)
         {
-            string output = AppDomain.CurrentDomain.BaseDirectory;
-            string root = output;
-            while (!File.Exists(Path.Combine(root, "JalviBex.sln")))
-                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-
-            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(output, "selvizo.exe") + "\" " + args)
-            {
-                UseShellExecute = false,
-                WorkingDirectory = root,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            };
-            start.EnvironmentVariables["MONO_CONFIG"] = Path.Combine(root, "stubs", "mono.config");
-            start.EnvironmentVariables["JALVIBEX_STUB_DATA"] = _data;
-            using (var process = Process.Start(start))
-            {
-                process.StandardOutput.ReadToEnd();
-                process.StandardError.ReadToEnd();
-                Assert.True(process.WaitForExit(60000), "selvizo did not exit");
-                return process.ExitCode;
-            }
+            return ConsoleProgram.Run("selvizo.exe", args, _data);
         }
 
         private string Setting(string name)

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -25,30 +24,7 @@ namespace JalviBex.Tests.TurnOnOff
 
         private int Run(string args, bool withData = true)
         {
-            string output = AppDomain.CurrentDomain.BaseDirectory;
-            Assert.True(File.Exists(Path.Combine(output, "libjalvibex_native.so")),
-                "libjalvibex_native.so is not in the test output (built by stubs/native/JalviBex.Native.targets with gcc)");
-            string root = output;
-            while (!File.Exists(Path.Combine(root, "JalviBex.sln")))
-                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-
-            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(output, "JalviBex.TurnOn.exe") + "\" " + args)
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            };
-            start.EnvironmentVariables["MONO_CONFIG"] = Path.Combine(root, "stubs", "mono.config");
-            start.EnvironmentVariables.Remove("JALVIBEX_STUB_DATA");
-            if (withData)
-                start.EnvironmentVariables["JALVIBEX_STUB_DATA"] = _data;
-            using (var process = Process.Start(start))
-            {
-                process.StandardOutput.ReadToEnd();
-                process.StandardError.ReadToEnd();
-                Assert.True(process.WaitForExit(60000), "TurnOn did not exit");
-                return process.ExitCode;
-            }
+            return ConsoleProgram.Run("JalviBex.TurnOn.exe", args, withData ? _data : null);
         }
 
         private string Setting(string path)
