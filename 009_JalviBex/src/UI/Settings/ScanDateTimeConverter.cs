@@ -12,9 +12,9 @@ namespace JalviBex.UI.Settings
         {
             // Unix timestamp is seconds past epoch
             var dateTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            // The result stays UTC, so the scan date and time are shown in UTC. For example, 86400
-            // gives 2 Jan 1970 00:00. Out-of-range stamps throw and are caught in Convert.
-            dateTime = dateTime.AddSeconds(unixTimeStamp).ToUniversalTime();
+            // The result is local time, like the start time the user sets. For example, 86400
+            // gives 2 Jan 1970 00:00 UTC in the local zone. Out-of-range stamps throw and are caught in Convert.
+            dateTime = dateTime.AddSeconds(unixTimeStamp).ToLocalTime();
             return dateTime;
         }
 

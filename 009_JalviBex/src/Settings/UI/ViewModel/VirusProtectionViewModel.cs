@@ -4,7 +4,7 @@ using JalviBex.Settings.Model;
 using JalviBex.Wpf.Commands;
 using NLog;
 
-namespace JalviBex.Settings.UI.ViewModel
+namespace JalviBex.UI.Settings.ViewModel
 {
     /// <summary>
     /// View model for real-time protection settings; each command opens another UI with a tab or
@@ -145,8 +145,8 @@ namespace JalviBex.Settings.UI.ViewModel
             /// A temporary turn-off is offered only while the feature is on and its setting is not
             /// locked as disabled by policy.
             /// </summary>
-            public bool CanDisableRealTimeScanningTemporarily => ScanningEnabled && !((GetPropertyFlags(nameof(ScanningEnabled)) & SettingFlag.IsDisabled) == SettingFlag.IsDisabled);
-            public bool CanDisableDeepGuardTemporarily => DeepguardEnabled && !((GetPropertyFlags(nameof(DeepguardEnabled)) & SettingFlag.IsDisabled) == SettingFlag.IsDisabled);
+            public bool CanDisableRealTimeScanningTemporarily => ScanningEnabled && !((GetPropertyFlags(nameof(ScanningEnabled)) & SettingFlag.ReadOnly) == SettingFlag.ReadOnly);
+            public bool CanDisableDeepGuardTemporarily => DeepguardEnabled && !((GetPropertyFlags(nameof(DeepguardEnabled)) & SettingFlag.ReadOnly) == SettingFlag.ReadOnly);
 
             /// <summary>
             /// Changes made outside this UI arrive here and do not go through the setters, so the

@@ -56,6 +56,18 @@ namespace JalviBex.UI.Settings.View
             }
         }
 
+        /// <summary>
+        /// The start mode radio buttons write the mode their Tag names ("time", "after_idle").
+        /// </summary>
+        private void StartModeChecked(object sender, RoutedEventArgs e)
+        {
+            var mode = (sender as FrameworkElement)?.Tag as string;
+            if (_scanningSettingsViewModel != null && mode != null)
+            {
+                _scanningSettingsViewModel.ScheduledScanningSettings.StartMode = mode;
+            }
+        }
+
         protected override Object CreateDataContext()
         {
             // The view model is kept so selection changes can reach it; it takes system and user

@@ -3,8 +3,6 @@ using System;
 using System.Windows;
 using System.Windows.Threading;
 using System.Windows.Data;
-using JalviBex.UI.Settings.Plugin;
-using JalviBex.UI.Settings.Util;
 
 namespace JalviBex.UI.Settings.View
 {
@@ -28,13 +26,13 @@ namespace JalviBex.UI.Settings.View
             InitializeComponent();
         }
 
-        /// <see cref="JalviBex.UI.Settings.Plugin.SettingsPluginView.Title"/>
+        /// <see cref="JalviBex.UI.Settings.SettingsPluginView.Title"/>
         public override string Title
         {
             get { return TryFindResource("Settings.AutomaticUpdates.Downloads.Title") as string ?? "►Updates"; }
         }
 
-        /// <see cref="JalviBex.UI.Settings.Plugin.SettingsPluginView.Icon"/>
+        /// <see cref="JalviBex.UI.Settings.SettingsPluginView.Icon"/>
         public override FrameworkElement Icon
         {
             get { return TryFindResource("UpdatesViewIcon") as FrameworkElement; }
@@ -83,6 +81,19 @@ namespace JalviBex.UI.Settings.View
         protected override object CreateDataContext()
         {
             return new UpdatesViewModel(_settingsContext.SystemSettings);
+        }
+
+        /// <summary>
+        /// The proxy option radio buttons write the proxy type their Tag names ("get_from_browser", "custom").
+        /// </summary>
+        private void ProxyTypeChecked(object sender, RoutedEventArgs e)
+        {
+            UpdatesViewModel viewModel = DataContext as UpdatesViewModel;
+            string proxyType = (sender as FrameworkElement)?.Tag as string;
+            if (viewModel != null && proxyType != null && viewModel.UpdateSettings.ProxyType != proxyType)
+            {
+                viewModel.UpdateSettings.ProxyType = proxyType;
+            }
         }
 
         private void UseAuth_Unchecked(object sender, RoutedEventArgs e)

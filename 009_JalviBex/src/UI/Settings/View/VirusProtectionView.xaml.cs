@@ -1,8 +1,6 @@
 using JalviBex.UI.Settings.ViewModel;
 using System.Windows;
 using System.Windows.Controls;
-using JalviBex.UI.Settings.Plugin;
-using JalviBex.UI.Settings.Util;
 
 
 namespace JalviBex.UI.Settings.View
@@ -23,7 +21,7 @@ namespace JalviBex.UI.Settings.View
             InitializeComponent();            
         }
 
-        /// <see cref="JalviBex.UI.Settings.Plugin.SettingsPluginView.Title"/>
+        /// <see cref="JalviBex.UI.Settings.SettingsPluginView.Title"/>
         public override string Title
         {
             get { return TryFindResource("Settings.VirusProtection.Title") as string ?? "►Virus protection"; }

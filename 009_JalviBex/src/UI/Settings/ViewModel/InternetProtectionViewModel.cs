@@ -9,7 +9,6 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Input;
 using JalviBex.Api;
-using JalviBex.OneClient.Api;
 
 namespace JalviBex.UI.Settings.ViewModel
 {

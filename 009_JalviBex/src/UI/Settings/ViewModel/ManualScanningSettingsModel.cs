@@ -1,6 +1,5 @@
 using JalviBex.Settings.Model;
 using JalviBex.Api;
-using JalviBex.OneClient.Api;
 
 namespace JalviBex.UI.Settings.ViewModel
 {

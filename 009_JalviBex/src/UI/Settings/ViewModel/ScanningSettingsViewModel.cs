@@ -51,17 +51,17 @@ namespace JalviBex.UI.Settings.ViewModel
 
                     // Any single enforced key among frequency, weekdays, start mode and start time
                     // locks the whole schedule section, not just that field.
-                    return _systemSettings.GetFlags( "windows.scheduled_scanning.scan_frequency.frequency" ) == SettingFlag.ENFORCED
-                         || _systemSettings.GetFlags( "windows.scheduled_scanning.scan_frequency.weekly_frequency.monday" ) == SettingFlag.ENFORCED
-                         || _systemSettings.GetFlags( "windows.scheduled_scanning.scan_frequency.weekly_frequency.tuesday" ) == SettingFlag.ENFORCED
-                         || _systemSettings.GetFlags( "windows.scheduled_scanning.scan_frequency.weekly_frequency.wednesday" ) == SettingFlag.ENFORCED
-                         || _systemSettings.GetFlags( "windows.scheduled_scanning.scan_frequency.weekly_frequency.thursday" ) == SettingFlag.ENFORCED
-                         || _systemSettings.GetFlags( "windows.scheduled_scanning.scan_frequency.weekly_frequency.friday" ) == SettingFlag.ENFORCED
-                         || _systemSettings.GetFlags( "windows.scheduled_scanning.scan_frequency.weekly_frequency.saturday" ) == SettingFlag.ENFORCED
-                         || _systemSettings.GetFlags( "windows.scheduled_scanning.scan_frequency.weekly_frequency.sunday" ) == SettingFlag.ENFORCED
-                         || _systemSettings.GetFlags( "windows.scheduled_scanning.start_scanning.start" ) == SettingFlag.ENFORCED
-                         || _systemSettings.GetFlags( "windows.scheduled_scanning.start_scanning.start_time.hours" ) == SettingFlag.ENFORCED
-                         || _systemSettings.GetFlags( "windows.scheduled_scanning.start_scanning.start_time.minutes" ) == SettingFlag.ENFORCED;
+                    return _systemSettings.GetFlags( "windows.scheduled_scanning.scan_frequency.frequency" ) == SettingFlag.ReadOnly
+                         || _systemSettings.GetFlags( "windows.scheduled_scanning.scan_frequency.weekly_frequency.monday" ) == SettingFlag.ReadOnly
+                         || _systemSettings.GetFlags( "windows.scheduled_scanning.scan_frequency.weekly_frequency.tuesday" ) == SettingFlag.ReadOnly
+                         || _systemSettings.GetFlags( "windows.scheduled_scanning.scan_frequency.weekly_frequency.wednesday" ) == SettingFlag.ReadOnly
+                         || _systemSettings.GetFlags( "windows.scheduled_scanning.scan_frequency.weekly_frequency.thursday" ) == SettingFlag.ReadOnly
+                         || _systemSettings.GetFlags( "windows.scheduled_scanning.scan_frequency.weekly_frequency.friday" ) == SettingFlag.ReadOnly
+                         || _systemSettings.GetFlags( "windows.scheduled_scanning.scan_frequency.weekly_frequency.saturday" ) == SettingFlag.ReadOnly
+                         || _systemSettings.GetFlags( "windows.scheduled_scanning.scan_frequency.weekly_frequency.sunday" ) == SettingFlag.ReadOnly
+                         || _systemSettings.GetFlags( "windows.scheduled_scanning.start_scanning.start" ) == SettingFlag.ReadOnly
+                         || _systemSettings.GetFlags( "windows.scheduled_scanning.start_scanning.start_time.hours" ) == SettingFlag.ReadOnly
+                         || _systemSettings.GetFlags( "windows.scheduled_scanning.start_scanning.start_time.minutes" ) == SettingFlag.ReadOnly;
                 }catch(Exception ex){
                     _logger.Error( ex, "Failed to read settings state." );
                 }
@@ -99,8 +99,8 @@ namespace JalviBex.UI.Settings.ViewModel
                     // The day picker is editable only when the frequency setting is writable and
                     // not enforced. It also stays disabled for "daily" because a day choice means
                     // nothing there. Any exception leaves it disabled.
-                    if ( ( settingsFlags & SettingFlag.ENFORCED ) != SettingFlag.ENFORCED &&
-                        ( settingsFlags & SettingFlag.WRITABLE ) == SettingFlag.WRITABLE )
+                    if ( ( settingsFlags & SettingFlag.ReadOnly ) != SettingFlag.ReadOnly &&
+                        ( settingsFlags & SettingFlag.CanModify ) == SettingFlag.CanModify )
                     {
                         tmp = ScheduledScanningSettings.ScanFrequency != "daily";
                     }
@@ -129,9 +129,9 @@ namespace JalviBex.UI.Settings.ViewModel
                 bool b = gamingModeEntitlement == true;
                 if (b)
                 {
-                    // Version.CompareTo checks major, minor, then build, so 10.0.17763 passes
-                    // (17763 >= 1809) and 6.3.9600 fails.
-                    var miniVersion = new Version(10, 0, 1809);
+                    // Windows 10 release 1809 is build 17763: Version.CompareTo checks major, minor,
+                    // then build, so 10.0.17763 passes and 10.0.17134 and 6.3.9600 fail.
+                    var miniVersion = new Version(10, 0, 17763);
                     var curversion = Environment.OSVersion.Version;
                     return curversion.CompareTo(miniVersion) >= 0;
                 }

@@ -22,9 +22,9 @@ namespace JalviBex.UI.Settings.ViewModel
                 throw new ArgumentNullException("settings");
             }
 
-            // The timestamp is read as an int with default 0 and widened into the long property. 0
+            // The timestamp is read as a long (Int64, like every other timestamp) with default 0. 0
             // is also the value every schedule setter writes to reset it.
-            NextScanTimestamp = Settings.GetValue<int>(NextScheduledScanSettingName, 0);
+            NextScanTimestamp = Settings.GetValue<long>(NextScheduledScanSettingName, 0L);
             SubscribeForChanges(NextScheduledScanSettingName);
             SubscribeForChanges(NextWeeklyScanSettingName);
         }
@@ -42,7 +42,7 @@ namespace JalviBex.UI.Settings.ViewModel
             }
             else if (settingName == NextScheduledScanSettingName)
             {
-                NextScanTimestamp = Settings.GetValue<int>(NextScheduledScanSettingName, 0);
+                NextScanTimestamp = Settings.GetValue<long>(NextScheduledScanSettingName, 0L);
                 RaisePropertyChanged("NextScheduledScanTime");
             }
             else

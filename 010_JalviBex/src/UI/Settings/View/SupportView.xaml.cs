@@ -2,7 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
-using JalviBex.UI.SettingsUI.Plugin.Api;
 using Wpf = JalviBex.Wpf.Controls;
 using LateboundRes = JalviBex.Latebound.Resources;
 

@@ -232,7 +232,7 @@ namespace JalviBex.UI.Settings.ViewModel
             {
                 _logger.Info("Reinstall key was successfully retrieved");
                 SubscriptionDescription = _stringMap["License"];
-                LicenseKey = reinstallKeyResult.Key;
+                LicenseKey = reinstallKeyResult.ReinstallKey;
                 // State 2 is set only after the key has been stored, so the bound key text is
                 // already filled when it is shown.
                 UIElementState = 2;
