@@ -163,9 +163,9 @@ namespace JalviBex.RadarTools
                             attempt.ToString());
                     }
 
-                    // Any result other than NoError counts as failure, and the cache is left
+                    // Any result other than SUCCESSFUL counts as failure, and the cache is left
                     // untouched so the next run sends again.
-                    if (attempt != DatapipelineErrorCode.NoError)
+                    if (attempt != DatapipelineErrorCode.SUCCESSFUL)
                     {
                         WriteStatuses(RadarProductStatus.Error, RadarProductDetailedStatus.ErrorSending, "open");
                         Log.Error("Unable to send endpoint data successfully, exiting...");

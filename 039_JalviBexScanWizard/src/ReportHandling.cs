@@ -42,7 +42,7 @@ namespace JalviBex.ScanWizard
                     // the telemetry pipeline.
                     var datapipelineErrorCode = datapipelineApi.Telemetry("av-scan-report", "av-scan-report-v1", _jsonReport);
 
-                    if (datapipelineErrorCode == DatapipelineErrorCode.Success)
+                    if (datapipelineErrorCode == DatapipelineErrorCode.SUCCESSFUL)
                     {
                         _logger.Info("Scanning report is uploaded to DIS");
                     }

@@ -1,14 +1,11 @@
 namespace JalviBex.Api
 {
     /// <summary>
-    /// Result of a telemetry send. The three success names are the one code 0 under the names the
-    /// callers use; any other number is the library's own failure code.
+    /// Result of a telemetry send: SUCCESSFUL is 0; any other number is the library's own failure code.
     /// </summary>
     public enum DatapipelineErrorCode
     {
         SUCCESSFUL = 0,
-        Success = SUCCESSFUL,
-        NoError = SUCCESSFUL,
         Unknown = 1
     }
 

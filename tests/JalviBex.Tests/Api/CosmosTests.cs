@@ -108,9 +108,9 @@ namespace JalviBex.Tests.Api
         {
             using (var api = new DatapipelineApi())
             {
-                Assert.Equal(DatapipelineErrorCode.NoError, api.Telemetry("t", "t-v1", "{}"));
+                Assert.Equal(DatapipelineErrorCode.SUCCESSFUL, api.Telemetry("t", "t-v1", "{}"));
                 Assert.Equal(DatapipelineErrorCode.SUCCESSFUL, api.UserInteractionClick("view", "button", "ctx"));
-                Assert.Equal(DatapipelineErrorCode.Success, api.ApplicationAction("action", null,
+                Assert.Equal(DatapipelineErrorCode.SUCCESSFUL, api.ApplicationAction("action", null,
                     new DatapipelineErrorData { category = DatapipelineErrorCategory.API, code = "5", reason = "r" }, api.IGNORE_CONSENT));
             }
 
@@ -125,7 +125,7 @@ namespace JalviBex.Tests.Api
             Environment.SetEnvironmentVariable(DataVariable, "");
             using (var api = new DatapipelineApi())
             {
-                Assert.NotEqual(DatapipelineErrorCode.NoError, api.Telemetry("t", "t-v1", "{}"));
+                Assert.NotEqual(DatapipelineErrorCode.SUCCESSFUL, api.Telemetry("t", "t-v1", "{}"));
             }
         }
     }
