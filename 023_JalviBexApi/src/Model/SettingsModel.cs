@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using JalviBex.Api;
 using JalviBex.Tools;
 
@@ -19,10 +20,16 @@ namespace JalviBex.Settings.Model
         private readonly Dictionary<string, PropertyInfo> _properties = new Dictionary<string, PropertyInfo>();
         private readonly Dictionary<string, SubscriptionId> _subscriptions = new Dictionary<string, SubscriptionId>();
         private readonly object _lock = new object();
+        private readonly SynchronizationContext _context;
+        private readonly Thread _thread;
 
         protected SettingsModel(ISettings settings)
         {
             Settings = settings;
+            // Store callbacks arrive on the store's thread; they are handed to the creating
+            // thread's context (the UI thread, where pages rebuild bound collections) when it has one.
+            _context = SynchronizationContext.Current;
+            _thread = Thread.CurrentThread;
 
             SettingNameAttribute classAttribute = GetType().GetCustomAttribute<SettingNameAttribute>(true);
             var toListen = new List<string>();
@@ -148,6 +155,18 @@ namespace JalviBex.Settings.Model
         }
 
         private void SettingChanged(string settingName)
+        {
+            if (_context != null && Thread.CurrentThread != _thread)
+            {
+                _context.Post(_ => RaiseSettingChanged(settingName), null);
+            }
+            else
+            {
+                RaiseSettingChanged(settingName);
+            }
+        }
+
+        private void RaiseSettingChanged(string settingName)
         {
             foreach (KeyValuePair<string, string> item in _settingNames)
             {

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using JalviBex.Api;
 using JalviBex.Api.Stub;
 using JalviBex.Settings.UI.ViewModel;
@@ -108,6 +110,32 @@ namespace JalviBex.Tests.SettingsHost
             Assert.Equal(100L, model.GetLastRun(new AutomatedTask { Id = "a" }));
             Assert.Equal(200L, model.GetNextScheduledTime(new AutomatedTask { Id = "a" }));
             Assert.Equal(0L, model.GetNextScheduledTime(new AutomatedTask { Id = "b" }));
+        }
+
+        private class QueueContext : SynchronizationContext
+        {
+            public readonly List<Action> Posted = new List<Action>();
+            public override void Post(SendOrPostCallback callback, object state) { lock (Posted) Posted.Add(() => callback(state)); }
+        }
+
+        [Fact]
+        public void StoreCallbackFromAnotherThreadRunsOnTheCreatingContext()
+        {
+            // The page rebuilds its bound task list in the callback, which WPF allows only on the UI thread.
+            var context = new QueueContext();
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(context);
+            var model = new AutomatedTasksSettingsModel(new SettingsApi(_stub), null);
+            SynchronizationContext.SetSynchronizationContext(previous);
+            var raised = new List<string>();
+            model.PropertyChanged += (sender, args) => raised.Add(args.PropertyName);
+
+            var storeThread = new Thread(() => _stub.InvokeSubscriptionHandlers(Enabled));
+            storeThread.Start();
+            storeThread.Join();
+            Assert.Empty(raised);
+            context.Posted.Single()();
+            Assert.Contains("NoTasks", raised);
         }
 
         [Fact]
