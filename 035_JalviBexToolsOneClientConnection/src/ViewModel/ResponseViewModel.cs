@@ -140,10 +140,13 @@ namespace JalviBex.Tools.OneClient.ConnectionChecker.ViewModel
                 () => new { User = user, Checker = ConnectionChecker.Create(user) })));
             _connectionCheckers = tuples.ToDictionary(x => x.User, x => x.Checker);
 
+            // Held while the discoveries start, so one that finishes at once cannot start the checks early.
+            _pendingProxyDiscoveryTasks++;
             foreach (var service in selectedServices)
             foreach (var endPoint in service.EndPoints)
             foreach (var user in _connectionCheckers.Keys)
                 DiscoverProxiesAsync(service.Name, endPoint, user);
+            if (--_pendingProxyDiscoveryTasks == 0) CheckConnections();
         }
 
         public async Task CancelAsync()
