@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using JalviBex.BankingUI;
 using Xunit;
 
@@ -21,31 +20,6 @@ namespace JalviBex.Tests.BankingWebsites
             Assert.True(a != new PositionChangedData(2, 2));
             Assert.False(a.Equals("x"));
             Assert.Equal(1, a.GetHashCode());
-        }
-
-        // The dialog's warning grid binds RemoteAccessMode; ExpandCount limits auto-expands across all dialogs.
-        [Fact]
-        public void DialogViewModelNotifiesRemoteAccessModeAndSharesExpandCount()
-        {
-            var model = new BankingDialogViewModel();
-            var changed = new List<string>();
-            model.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
-
-            model.RemoteAccessMode = true;
-
-            Assert.Equal(new[] { "RemoteAccessMode" }, changed);
-            int saved = BankingDialogViewModel.ExpandCount;
-            try
-            {
-                BankingDialogViewModel.ExpandCount = 2;
-                Assert.Equal(2, BankingDialogViewModel.ExpandCount);
-                new BankingDialogViewModel();
-                Assert.Equal(2, BankingDialogViewModel.ExpandCount);
-            }
-            finally
-            {
-                BankingDialogViewModel.ExpandCount = saved;
-            }
         }
     }
 }

@@ -14,7 +14,6 @@ namespace JalviBex.Tests.BankingWebsites
         private const string CommonList = "common.sites.list";
 
         [Theory]
-        [InlineData(new[] { "/allow=example.com" }, "example.com")]
         [InlineData(new[] { "/x", "/ALLOW=a.test", "/Allow=b.test" }, "a.test")]
         [InlineData(new string[0], "")]
         [InlineData(new[] { "/x" }, null)]

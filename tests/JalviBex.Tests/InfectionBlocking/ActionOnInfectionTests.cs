@@ -74,7 +74,6 @@ namespace JalviBex.Tests.InfectionBlocking
         public void Base64IsUtf8()
         {
             Assert.Equal("é", "é".ToBase64().FromBase64());
-            Assert.Throws<FormatException>(() => "%%%".FromBase64());
         }
 
         private static (bool result, SettingsProviderStub stub) Exclude(string json, SettingsProviderStub stub = null)

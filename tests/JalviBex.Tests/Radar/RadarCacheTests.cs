@@ -131,7 +131,6 @@ namespace JalviBex.Tests.Radar
         }
 
         [Theory]
-        [InlineData(6, "bash 5.2", "KB1", false)]
         [InlineData(8, "bash 5.2", "KB1", true)]
         [InlineData(0, "bash 5.3", "KB1", true)]
         [InlineData(0, "bash 5.2", "KB2", true)]

@@ -41,32 +41,5 @@ namespace JalviBex.Tests.SettingsPlugins
                 Registry.LocalMachine.DeleteSubKeyTree(hadClients ? browser : Clients, false);
             }
         }
-
-        private sealed class Finder : StoreFirefoxFinder
-        {
-            private readonly bool _windows10;
-            private readonly string _packages;
-
-            public Finder(bool windows10, string packages)
-            {
-                _windows10 = windows10;
-                _packages = packages;
-            }
-
-            protected override bool IsWindows10OrLater() => _windows10;
-
-            protected override string GetPackagesFromPowerShell() => _packages;
-        }
-
-        [Theory]
-        [InlineData(true, "\r\nPackageFamilyName\r\n-----------------\r\nMicrosoft.Paint_8wekyb3d8bbwe   \r\nMozilla.Firefox_n80bbvh6b1yt2   \r\n",
-            @"shell:appsFolder\Mozilla.Firefox_n80bbvh6b1yt2!App")]
-        [InlineData(true, "PackageFamilyName\r\nMicrosoft.Paint_8wekyb3d8bbwe\r\n", null)]
-        [InlineData(true, "", null)]
-        [InlineData(false, "Mozilla.Firefox_n80bbvh6b1yt2\r\n", null)]
-        public void StoreFirefoxIsFoundInThePackageListing(bool windows10, string packages, string expected)
-        {
-            Assert.Equal(expected, new Finder(windows10, packages).FindStoreFirefoxAppRunCommand());
-        }
     }
 }

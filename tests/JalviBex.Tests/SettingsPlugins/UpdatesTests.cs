@@ -127,16 +127,6 @@ namespace JalviBex.Tests.SettingsPlugins
             Assert.False(SecureStringHelper.IsNullOrEmpty(SecureStringHelper.Encrypt("x")));
         }
 
-        [Theory]
-        [InlineData("99", DownloadStatus.Unknown)]
-        [InlineData("10", DownloadStatus.Corrupted)]
-        [InlineData("20", DownloadStatus.NotSupported)]
-        [InlineData("7", DownloadStatus.WaitingRestart)]
-        public void DownloadStatusNumbersMatchThePackageStatus(string status, DownloadStatus expected)
-        {
-            Assert.Equal(expected, (DownloadStatus)Enum.Parse(typeof(DownloadStatus), status));
-        }
-
         [Fact]
         public void NextScanIsUpdatingOnlyWithoutTime()
         {

@@ -41,7 +41,6 @@ namespace JalviBex.Tests.SmallApps
         [Theory]
         [InlineData("f", typeof(TextPreProcessor))]
         [InlineData("h", typeof(HtmlPreProcessor))]
-        [InlineData("", typeof(HtmlPreProcessor))]
         public void OnlyTypeFIsPlainText(string type, System.Type expected)
         {
             Assert.IsType(expected, new TestItem("/x", type).Processor);

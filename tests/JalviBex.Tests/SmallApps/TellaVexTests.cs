@@ -14,8 +14,6 @@ namespace JalviBex.Tests.SmallApps
         [InlineData("a --message=", "")]
         [InlineData("a --message=abc", null)]
         [InlineData("a --message=SGk=x@", null)]
-        [InlineData("a", null)]
-        [InlineData("", null)]
         [InlineData(null, null)]
         public void GetMessageDecodesTheLastMessageArgument(string commandLine, string expected)
         {

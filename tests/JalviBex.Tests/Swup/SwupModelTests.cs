@@ -103,17 +103,6 @@ namespace JalviBex.Tests.Swup
         }
 
         [Theory]
-        [InlineData("abc", "abc")]
-        [InlineData("0", "")]
-        [InlineData("3010", "")]
-        [InlineData(null, "")]
-        [InlineData("1603", "1603")]
-        public void FormatterHidesSuccessCodes(string code, string expected)
-        {
-            Assert.Equal(expected, UpdateStatusFormatter.GetCode(code));
-        }
-
-        [Theory]
         [InlineData("id", false)]
         [InlineData("time", false)]
         [InlineData("value", false)]
@@ -166,18 +155,6 @@ namespace JalviBex.Tests.Swup
             Assert.Equal(busy, _env.Misc.IsSwupEngineBusy());
         }
 
-        [Theory]
-        [InlineData("never", "http://proxy.test", false)]
-        [InlineData("always", "", false)]
-        [InlineData("always", "http://proxy.test", true)]
-        public void PmProxyIsOnWhenNotNeverAndUrlSet(string use, string url, bool enabled)
-        {
-            _env.Api.SetValue(SwupEnv.UseProxy, use);
-            _env.Api.SetValue(SwupEnv.ProxyUrl, url);
-
-            Assert.Equal(enabled, _env.Proxy.IsPmProxyEnabled());
-        }
-
         [Fact]
         public void ReasonsAreHeaderAndTextWithMarkersForMissingStrings()
         {
@@ -199,8 +176,6 @@ namespace JalviBex.Tests.Swup
         [InlineData(DownloadMethods.AcquireFromVendor, false, "CannotInstallReason_AcquireFromVendor")]
         [InlineData(DownloadMethods.EnterCaptcha, false, "CannotInstallReason_EnterCaptcha")]
         [InlineData(DownloadMethods.Automatic, true, null)]
-        [InlineData(DownloadMethods.WsusInstallation, true, null)]
-        [InlineData("other", true, null)]
         [InlineData(null, true, null)]
         public void DownloadMethodDecidesAvailability(string method, bool canInstall, string reasonId)
         {

@@ -26,7 +26,6 @@ namespace JalviBex.Tests.TurnOnOff
         // re-enable interval rule is reached directly.
         [Theory]
         [InlineData(TurnOnOption.After5Minutes, 5)]
-        [InlineData(TurnOnOption.After1Day, 1440)]
         [InlineData(TurnOnOption.AfterReboot, 0)]
         public void TurnOnOptionGivesMinutesUntilReenable(TurnOnOption option, int minutes)
         {

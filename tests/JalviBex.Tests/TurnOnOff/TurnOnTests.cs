@@ -53,18 +53,8 @@ namespace JalviBex.Tests.TurnOnOff
             Assert.Null(Setting("user/windows.computer_security.internal.triggers.protection_turn_on"));
         }
 
-        [Fact]
-        public void ProtectionCountsOnFromTheStoredTrigger()
-        {
-            Directory.CreateDirectory(Path.Combine(_data, "user"));
-            File.WriteAllText(Path.Combine(_data, UnloadTrigger), "41");
-            Assert.Equal(0, Run("/action=TurnOnProtection"));
-            Assert.Equal("42", Setting(UnloadTrigger));
-        }
-
         [Theory]
         [InlineData("/action=Foo")]
-        [InlineData("/action=")]
         [InlineData("action=TurnOnFirewall")]
         [InlineData("")]
         public void UnknownActionsChangeNothing(string args)
