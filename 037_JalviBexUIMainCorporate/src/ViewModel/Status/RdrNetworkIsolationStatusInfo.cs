@@ -50,21 +50,21 @@ namespace JalviBex.UI.Main.Corporate.ViewModel.Status
             if (IsIsolatedFromNetwork == null)
             {
                 Severity = StatusSeverity.Information;
-                Image = GetImage(StatusImage.Progress);
+                Image = AquireImage(StatusImage.Progress);
                 Message = GetMessage(Unknown);
                 MainStatus = RdrProductStatus.Unknown;
             }
             else if (IsIsolatedFromNetwork == true)
             {
                 Severity = StatusSeverity.Warning;
-                Image = GetImage(StatusImage.Warning);
+                Image = AquireImage(StatusImage.Warning);
                 Message = GetMessage(Isolated);
                 MainStatus = RdrProductStatus.NetworkIsolation;
             }
             else
             {
                 Severity = StatusSeverity.Success;
-                Image = GetImage(StatusImage.Success);
+                Image = AquireImage(StatusImage.Success);
                 Message = GetMessage(Connected);
                 MainStatus = RdrProductStatus.OK;
             }
