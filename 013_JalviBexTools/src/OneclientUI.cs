@@ -24,8 +24,9 @@ namespace JalviBex.Tools
         }
 
         /// <summary>
-        /// Starts the program of the id with the caller's token; the callback, if any, gets its
-        /// exit code. False when the id is unknown or the start fails.
+        /// Starts the program of the id through the shell, so a program whose manifest asks for
+        /// administrator rights gets the elevation prompt; the callback, if any, gets its exit code.
+        /// False when the id is unknown or the start fails.
         /// </summary>
         public static bool Launch(string uiId, string args, Action<int> callback)
         {
@@ -41,7 +42,7 @@ namespace JalviBex.Tools
                 _logger.Info($"Launching UI '{uiId}': {path}");
                 var process = new Process
                 {
-                    StartInfo = new ProcessStartInfo(path, args ?? "") { UseShellExecute = false }
+                    StartInfo = new ProcessStartInfo(path, args ?? "") { UseShellExecute = true }
                 };
 
                 if (callback != null)

@@ -305,7 +305,7 @@ namespace JalviBex.WebsitesUI
                                                         .OfType<BrowsingProtectionModel.Site>()
                                                         .FirstOrDefault() is BrowsingProtectionModel.Site site)
                         {
-                            _openUrlCommand.Execute("http://" + Punycode.Encode(site.Url));
+                            _openUrlCommand.Execute("https://" + Punycode.Encode(site.Url));
                         }
                     },
                 (parameter) =>
@@ -315,7 +315,7 @@ namespace JalviBex.WebsitesUI
                     {
                         // Builds the same URL as Execute, so the button is enabled only when that
                         // exact URL can be opened.
-                        return _openUrlCommand.CanExecute("http://" + Punycode.Encode(site.Url));
+                        return _openUrlCommand.CanExecute("https://" + Punycode.Encode(site.Url));
                     }
                     return false;
                 });

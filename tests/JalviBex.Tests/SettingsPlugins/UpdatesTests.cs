@@ -71,6 +71,23 @@ namespace JalviBex.Tests.SettingsPlugins
         }
 
         [Fact]
+        public void PasswordBoxKeepsTheStoredPasswordUntilItsTextChanges()
+        {
+            _stub.SetString(UserProxy, "http://u:p@h:8080");
+            using (var viewModel = new UpdatesViewModel(_settings))
+            {
+                // The box's empty text arrives when the page opens.
+                viewModel.Password = "";
+                Assert.Equal("http://u:p@h:8080", _stub.GetString(UserProxy));
+
+                viewModel.Password = "q";
+                Assert.Equal("http://u:q@h:8080", _stub.GetString(UserProxy));
+                viewModel.Password = "";
+                Assert.Equal("http://u@h:8080", _stub.GetString(UserProxy));
+            }
+        }
+
+        [Fact]
         public void CheckNowDisablesTheButtonWithoutTheClientLibrary()
         {
             using (var viewModel = new UpdatesViewModel(_settings))

@@ -441,12 +441,20 @@ namespace JalviBex.UI.Settings.ViewModel
         }
 
         private SecureString _password = new SecureString();
+        private string _passwordBoxText = string.Empty;
         public string Password
         {
             // Private, so the plain text is produced only when this class decrypts it.
             private get { return SecureStringHelper.Decrypt(_password); }
             set
             {
+                // The password box pushes its empty text when its binding attaches; only a changed
+                // text is an edit, so opening the page leaves the stored password as it is.
+                if (value == _passwordBoxText)
+                {
+                    return;
+                }
+                _passwordBoxText = value;
                 Set(ref _password, SecureStringHelper.Encrypt(value));
                 UpdateProxyAddress();
             }
