@@ -10,6 +10,7 @@ namespace JalviBex.Tests.Api
     /// <summary>
     /// The wrappers of product libraries that have no stand-in: only their load-failure path runs here.
     /// </summary>
+    [Collection("Serial")]
     public class WrapperTests
     {
         [Fact]
@@ -33,15 +34,21 @@ namespace JalviBex.Tests.Api
                 Assert.Null(key.ReinstallKey);
             }
 
-            using (var listener = new ProductUpdateListener("tests"))
-            {
-                listener.StartListening();
-            }
-
             using (CuifApi cuif = CuifApi.CreateAnonymousDataPeer(CuifApi.CuifApi_SameSession))
             {
                 cuif.Trigger("@Help\\Triggers:show");
                 cuif.SetValue("@Help\\Triggers:topic", "\"x\"");
+            }
+        }
+
+        [Fact]
+        public void ListeningForProductUpdatesWithoutTheLibraryIsLoggedNotThrown()
+        {
+            using (var log = new LogCapture())
+            using (var listener = new ProductUpdateListener("tests"))
+            {
+                listener.StartListening();
+                Assert.True(log.Contains("Error: Failed to listen for product updates"));
             }
         }
 

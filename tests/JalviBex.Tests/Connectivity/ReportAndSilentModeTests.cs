@@ -124,11 +124,19 @@ namespace JalviBex.Tests.Connectivity
         [Fact]
         public async Task InstallFailuresAreLoggedAndUninstallReturns()
         {
-            var manager = JalviBex.Tools.OneClient.ConnectionChecker.ServiceManager.Create();
+            using (var log = new LogCapture())
+            {
+                // An administrator here, so the real manager; the service control manager is missing.
+                var manager = JalviBex.Tools.OneClient.ConnectionChecker.ServiceManager.Create();
+                var install = manager.InstallAndStartServicesAsync("x");
 
-            await manager.InstallAndStartServicesAsync("x");
+                Assert.Same(install, manager.InstallAndStartServicesAsync("x"));
+                await install;
+                Assert.True(log.Contains("Error: Cannot install or start services"));
 
-            manager.UninstallServices();
+                manager.UninstallServices();
+                Assert.True(log.Contains("Warn: Cannot uninstall services"));
+            }
         }
     }
 }

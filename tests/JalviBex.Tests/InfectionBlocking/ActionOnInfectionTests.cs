@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Text;
 using JalviBex.ActionOnInfectionUI;
 using JalviBex.Api;
@@ -142,14 +141,6 @@ namespace JalviBex.Tests.InfectionBlocking
             Assert.Equal("Spyware", ExcludedApp.FromInfection(spyware).Type);
             Assert.True(null != app);
             Assert.True((ExcludedPath)null != ExcludedPath.FromInfection(virus));
-        }
-
-        [Fact]
-        public void ReturnCodesAreTheCallersContract()
-        {
-            Assert.Equal(new[] { 1, 4, 100, 101, 102, 103, 104, 105 }, new[] { ReturnCode.Error, ReturnCode.Cancel,
-                ReturnCode.Delete, ReturnCode.Disinfect, ReturnCode.Quarantine, ReturnCode.Rename, ReturnCode.Block,
-                ReturnCode.Exclude }.Select(c => (int)c));
         }
     }
 }

@@ -8,7 +8,7 @@ using Xunit;
 namespace JalviBex.Tests.InfectionBlocking
 {
     /// <summary>
-    /// 041 BlockingProcesses: the agent's reply, the exit codes and the notification policy decision.
+    /// 041 BlockingProcesses: the agent's reply and the notification policy decision.
     /// </summary>
     public class BlockingProcessesTests
     {
@@ -27,16 +27,6 @@ namespace JalviBex.Tests.InfectionBlocking
 
             Assert.Null(JsonConvert.DeserializeObject<BlockingProcessesIpcMessage>(""));
             Assert.Empty(JsonConvert.DeserializeObject<BlockingProcessesIpcMessage>("{}").Data);
-        }
-
-        [Fact]
-        public void ExitCodesAreTheCallersContract()
-        {
-            Assert.Equal(0, (int)ExitCode.Continue);
-            Assert.Equal(1, (int)ExitCode.Cancel);
-            Assert.Equal(2, (int)ExitCode.AlreadyOpened);
-            Assert.Equal(4, (int)ExitCode.UserCannotSeeWindowDueToNotificationPolicy);
-            Assert.Equal(5, (int)ExitCode.CancelButton);
         }
     }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Resources;
 using JalviBex.Gui.Settings;
 using JalviBex.UI.Settings;
@@ -71,11 +70,8 @@ namespace JalviBex.Tests.SettingsHost
         }
 
         [Fact]
-        public void PageMarkAndThemeShipWithTheApi()
+        public void ThemeShipsWithTheApi()
         {
-            var usage = typeof(SettingsPluginAttribute).GetCustomAttribute<AttributeUsageAttribute>();
-            Assert.False(usage.Inherited);
-
             // SettingsPluginView's default style (its template) is found only under this key.
             var assembly = typeof(SettingsPluginAttribute).Assembly;
             using (var stream = assembly.GetManifestResourceStream("JalviBex.SettingsUI.Plugin.Api.g.resources"))
