@@ -363,9 +363,13 @@ namespace JalviBex.Api
 
         private void RaiseNewEvent(EventHistoryEventArgs e)
         {
-            if (_listUpdated!=null)
+            EventHandler<EventHistoryEventArgs> handlers = _listUpdated;
+            if (handlers!=null)
             {
-                _listUpdated.BeginInvoke(this, e, null, null);
+                foreach (EventHandler<EventHistoryEventArgs> handler in handlers.GetInvocationList())
+                {
+                    handler.BeginInvoke(this, e, null, null);
+                }
             }
         }
 
