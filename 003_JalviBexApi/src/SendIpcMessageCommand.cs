@@ -141,10 +141,15 @@ namespace JalviBex.Api
             try
             {
                 // Int32.Parse also throws OverflowException for values out of range, for example
-                // "99999999999", and that exception is not caught here.
+                // "99999999999", and that exception is caught below as well.
                 msgType = Int32.Parse(parts[2], CultureInfo.InvariantCulture);
             }
             catch (FormatException)
+            {
+                _logger.Warn("Wrong format of action context: incorrect message type");
+                return null;
+            }
+            catch (OverflowException)
             {
                 _logger.Warn("Wrong format of action context: incorrect message type");
                 return null;

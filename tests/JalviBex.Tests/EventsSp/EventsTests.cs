@@ -166,6 +166,7 @@ namespace JalviBex.Tests.EventsSp
         [InlineData(";NS;1", null, IpcChannelOwner.Administrator, 0)]
         [InlineData("c;NS", null, IpcChannelOwner.Administrator, 0)]
         [InlineData("c;NS;x", null, IpcChannelOwner.Administrator, 0)]
+        [InlineData("c;NS;99999999999", null, IpcChannelOwner.Administrator, 0)]
         [InlineData(null, null, IpcChannelOwner.Administrator, 0)]
         public void IpcCommand_ParsesActionContext(string context, string channel, IpcChannelOwner owner, int type)
         {
