@@ -61,6 +61,11 @@ namespace JalviBex.Latebound
                     continue;
                 }
 
+                if (items == null)
+                {
+                    continue;
+                }
+
                 // Add parent info
                 foreach (var configItem in items)
                 {

@@ -50,6 +50,7 @@ namespace JalviBex.Tests.WpfLibraries
         {
             Write("App.json", "{\"localization\":[{\"type\":\"xml\",\"path\":\"a.xml\"}]}");
             Write(Path.Combine("sub", "App.json"), "{\"localization\":[{");
+            Write(Path.Combine("empty", "App.json"), "null");
 
             var config = new LateboundConfig(_root, "App");
 
