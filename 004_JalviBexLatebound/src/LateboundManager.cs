@@ -577,7 +577,10 @@ namespace JalviBex.Latebound
 
         private void ResolveVariables(ResourceDictionary dict)
         {
-            foreach (DictionaryEntry d in dict)
+            var entries = new List<DictionaryEntry>();
+            foreach (DictionaryEntry entry in dict)
+                entries.Add(entry);
+            foreach (DictionaryEntry d in entries)
             {
                 // Only string values in this dictionary's own entries are processed.
                 if (d.Value == null || typeof(string) != d.Value.GetType())
