@@ -200,6 +200,15 @@ namespace JalviBex.Latebound
             _frameworkElement.Unloaded -= FrameworkElement_Unloaded;
             if (_resources!=null)
                 _resources.OnChanged -= Resources_OnChanged;
+            _frameworkElement.Loaded += FrameworkElement_Loaded;
+        }
+
+        private void FrameworkElement_Loaded(object sender, RoutedEventArgs e)
+        {
+            _frameworkElement.Loaded -= FrameworkElement_Loaded;
+            _frameworkElement.Unloaded += FrameworkElement_Unloaded;
+            if (_resources != null)
+                _resources.OnChanged += Resources_OnChanged;
         }
 
         private static readonly Logger _logger = LogManager.GetCurrentClassLogger();
