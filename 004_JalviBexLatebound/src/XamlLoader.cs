@@ -14,13 +14,12 @@ namespace JalviBex.Latebound
         {
             using (var stream = File.OpenText(fileName))
             {
-                var xamlReader = new XamlReader();
                 // An absolute BaseUri lets relative references inside the XAML resolve against the
                 // file's own location.
                 var parserContext = new ParserContext { BaseUri = new Uri(fileName, UriKind.Absolute) };
-                // The stream is disposed when the using block ends, while LoadAsync may still be
-                // reading parts of it later.
-                return (ResourceDictionary) xamlReader.LoadAsync(stream.BaseStream, parserContext);
+                // The stream is disposed when the using block ends, so it is read completely
+                // before returning.
+                return (ResourceDictionary) XamlReader.Load(stream.BaseStream, parserContext);
             }
         }
     }
