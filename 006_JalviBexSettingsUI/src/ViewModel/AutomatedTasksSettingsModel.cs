@@ -140,7 +140,8 @@ namespace JalviBex.Settings.UI.ViewModel
             }
             else if (settingName == GetSettingName(nameof(AutomatedTasksEnabled)))
             {
-               // Enabling alone does not refill Tasks here; only NoTasks is refreshed.
+               // Enabling or disabling rebuilds Tasks, then NoTasks is refreshed.
+               UpdateAutomatedTasks();
                RaisePropertyChanged("NoTasks");
             }
         }
