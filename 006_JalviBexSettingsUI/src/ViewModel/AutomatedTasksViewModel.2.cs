@@ -94,6 +94,11 @@ namespace JalviBex.Settings.UI.ViewModel
         {
             get
             {
+                if (!this.IsInitialized)
+                {
+                    return "";
+                }
+
                 // Invalid folders show a fixed localized message instead of the path.
                 return this.IsValid ? ParameterValueConverter.ConvertValueToUserfriendlyString(this, _localizationHelper) : _localizationHelper.GetLocalization("AutomatedTasksView.PathDoesNotExist");
             }
