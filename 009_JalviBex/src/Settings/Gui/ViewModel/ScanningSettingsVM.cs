@@ -37,20 +37,20 @@ namespace JalviBex.Settings.Gui.ViewModel
                 // editable (false) rather than failing the binding.
                 try
                 {
-                    // Uses equality, not a bit test, so a key whose flags combine ReadOnly with
-                    // any other flag does not count as read-only here; any single matching key
+                    // Uses a bit test, so a key whose flags combine ReadOnly with any other flag
+                    // still counts as read-only here; any single matching key
                     // makes the whole scheduled section read-only.
-                    readonlyStatus = _systemSettings.GetFlags("windows.scheduled_scanning.scan_frequency.frequency") == SettingFlag.ReadOnly ||
-                                     _systemSettings.GetFlags("windows.scheduled_scanning.scan_frequency.weekly_frequency.monday") == SettingFlag.ReadOnly ||
-                                     _systemSettings.GetFlags("windows.scheduled_scanning.scan_frequency.weekly_frequency.tuesday") == SettingFlag.ReadOnly ||
-                                     _systemSettings.GetFlags("windows.scheduled_scanning.scan_frequency.weekly_frequency.wednesday") == SettingFlag.ReadOnly ||
-                                     _systemSettings.GetFlags("windows.scheduled_scanning.scan_frequency.weekly_frequency.thursday") == SettingFlag.ReadOnly ||
-                                     _systemSettings.GetFlags("windows.scheduled_scanning.scan_frequency.weekly_frequency.friday") == SettingFlag.ReadOnly ||
-                                     _systemSettings.GetFlags("windows.scheduled_scanning.scan_frequency.weekly_frequency.saturday") == SettingFlag.ReadOnly ||
-                                     _systemSettings.GetFlags("windows.scheduled_scanning.scan_frequency.weekly_frequency.sunday") == SettingFlag.ReadOnly ||
-                                     _systemSettings.GetFlags("windows.scheduled_scanning.start_scanning.start") == SettingFlag.ReadOnly ||
-                                     _systemSettings.GetFlags("windows.scheduled_scanning.start_scanning.start_time.hours") == SettingFlag.ReadOnly ||
-                                     _systemSettings.GetFlags("windows.scheduled_scanning.start_scanning.start_time.minutes") == SettingFlag.ReadOnly;
+                    readonlyStatus = (_systemSettings.GetFlags("windows.scheduled_scanning.scan_frequency.frequency") & SettingFlag.ReadOnly) == SettingFlag.ReadOnly ||
+                                     (_systemSettings.GetFlags("windows.scheduled_scanning.scan_frequency.weekly_frequency.monday") & SettingFlag.ReadOnly) == SettingFlag.ReadOnly ||
+                                     (_systemSettings.GetFlags("windows.scheduled_scanning.scan_frequency.weekly_frequency.tuesday") & SettingFlag.ReadOnly) == SettingFlag.ReadOnly ||
+                                     (_systemSettings.GetFlags("windows.scheduled_scanning.scan_frequency.weekly_frequency.wednesday") & SettingFlag.ReadOnly) == SettingFlag.ReadOnly ||
+                                     (_systemSettings.GetFlags("windows.scheduled_scanning.scan_frequency.weekly_frequency.thursday") & SettingFlag.ReadOnly) == SettingFlag.ReadOnly ||
+                                     (_systemSettings.GetFlags("windows.scheduled_scanning.scan_frequency.weekly_frequency.friday") & SettingFlag.ReadOnly) == SettingFlag.ReadOnly ||
+                                     (_systemSettings.GetFlags("windows.scheduled_scanning.scan_frequency.weekly_frequency.saturday") & SettingFlag.ReadOnly) == SettingFlag.ReadOnly ||
+                                     (_systemSettings.GetFlags("windows.scheduled_scanning.scan_frequency.weekly_frequency.sunday") & SettingFlag.ReadOnly) == SettingFlag.ReadOnly ||
+                                     (_systemSettings.GetFlags("windows.scheduled_scanning.start_scanning.start") & SettingFlag.ReadOnly) == SettingFlag.ReadOnly ||
+                                     (_systemSettings.GetFlags("windows.scheduled_scanning.start_scanning.start_time.hours") & SettingFlag.ReadOnly) == SettingFlag.ReadOnly ||
+                                     (_systemSettings.GetFlags("windows.scheduled_scanning.start_scanning.start_time.minutes") & SettingFlag.ReadOnly) == SettingFlag.ReadOnly;
                 }
                 catch (Exception ex)
                 {
