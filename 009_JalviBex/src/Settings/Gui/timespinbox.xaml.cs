@@ -319,13 +319,13 @@ namespace JalviBex.Settings.Gui
                 string previousNumber = string.Empty;
                 if (this.HoursTextBox.Text.Length > 0)
                 {
-                    // Only the last character already in the box is combined with the new input.
-                    // Typing "5" after "1" gives 15 and is accepted.
-                    previousNumber = this.HoursTextBox.Text.Substring(this.HoursTextBox.Text.Length - 1);
+                    // The text left after removing the selection is combined with the new input at
+                    // the caret. Typing "5" after "1" gives 15 and is accepted.
+                    previousNumber = this.HoursTextBox.Text.Remove(this.HoursTextBox.SelectionStart, this.HoursTextBox.SelectionLength);
                 }
-                // Typing "9" after "2" gives 29, which is above 23, so the box is set to "23". The
-                // event is not handled, so the typed digit may still be inserted.
-                var value = Convert.ToInt32(previousNumber + e.Text);
+                // Typing "9" after "2" gives 29, which is above 23, so the box is set to "23" and the
+                // typed digit is not inserted.
+                var value = Convert.ToInt32(previousNumber.Insert(this.HoursTextBox.SelectionStart, e.Text));
                 // Digits alone cannot form a negative number, so this branch cannot be reached
                 // from typed digits.
                 if (value < 0)
@@ -338,6 +338,7 @@ namespace JalviBex.Settings.Gui
                 {
                     this.HoursTextBox.Text = "23";
                     this.Hour = 23;
+                    e.Handled = true;
                 }
             }
         }
@@ -432,11 +433,11 @@ namespace JalviBex.Settings.Gui
                 string previousNumber = string.Empty;
                 if (this.MinutesTextBox.Text.Length > 0)
                 {
-                    // Same check as for hours: the last digit already in the box plus the new one.
+                    // The text left after removing the selection plus the new one at the caret.
                     // "7" after "6" gives 67, which is clamped to "59".
-                    previousNumber = this.MinutesTextBox.Text.Substring(this.MinutesTextBox.Text.Length - 1);
+                    previousNumber = this.MinutesTextBox.Text.Remove(this.MinutesTextBox.SelectionStart, this.MinutesTextBox.SelectionLength);
                 }
-                var value = Convert.ToInt32(previousNumber + e.Text);
+                var value = Convert.ToInt32(previousNumber.Insert(this.MinutesTextBox.SelectionStart, e.Text));
                 if (value < 0)
                 {
                     this.MinutesTextBox.Text = "00";
@@ -447,6 +448,7 @@ namespace JalviBex.Settings.Gui
                 {
                     this.MinutesTextBox.Text = "59";
                     this.Minute = 59;
+                    e.Handled = true;
                 }
             }
         }
