@@ -97,7 +97,7 @@ namespace JalviBex.Settings.UI
                 case AuaCommunicationStatus.Checking:
                     showString = _stringMap["Checking"];
                     break;
-                // Only this status shows the live percentage, e.g. "Downloading.. (42%)".
+                // This status shows the live percentage, e.g. "Downloading.. (42%)".
                 case AuaCommunicationStatus.DownloadingNotStarted:
                     int progress = args.Progress;
                     showString = _stringMap["Downloading"];
@@ -105,8 +105,8 @@ namespace JalviBex.Settings.UI
                     break;
                 case AuaCommunicationStatus.Downloading:
                     showString = _stringMap["Downloading"];
-                    // The Downloading status always shows 100% and ignores args.Progress.
-                    showString += " 100%";
+                    // The Downloading status shows the live percentage from args.Progress.
+                    showString += " (" + args.Progress.ToString() + "%)";
                     break;
                 default:
                     // A next check time of 0 means no check is scheduled, so the suspended text is
