@@ -107,7 +107,7 @@ namespace JalviBex.Settings.UI
                     port = host.Substring(index + 1);
                     host = host.Substring(0, index);
                 }
-                index = userName.LastIndexOf(':');
+                index = userName.IndexOf(':');
                 if (index > 0)
                 {
                     // Password is present
