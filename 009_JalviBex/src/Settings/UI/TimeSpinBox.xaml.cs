@@ -319,7 +319,7 @@ namespace JalviBex.Settings.UI
                 new_text = text_before_change.Remove(tb.SelectionStart, tb.SelectionLength);
                 new_text = new_text.Insert(tb.SelectionStart, e.Text);
             }
-            else if(tb.CaretIndex > 0)
+            else
             {
                 // With MaxLength 2, a caret at 2 means the box is already full. The exception
                 // makes the caller reject the input.
