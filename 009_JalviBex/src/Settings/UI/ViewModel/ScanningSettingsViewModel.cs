@@ -36,7 +36,7 @@ namespace JalviBex.Settings.UI.ViewModel
         public StatusSettingsModel StatusSettings { get; private set; }
 
         /// <summary>
-        /// True as soon as any one scheduled-scan setting carries exactly the IsDisabled flag, so
+        /// True as soon as any one scheduled-scan setting carries the IsDisabled flag, so
         /// the whole schedule block is shown read-only even when only one field is locked.
         /// </summary>
         public bool ScheduledScanningSettingsReadonly
@@ -62,10 +62,9 @@ namespace JalviBex.Settings.UI.ViewModel
 
                     foreach (var setting in settings)
                     {
-                        // This compares the whole flag value with IsDisabled, not a masked bit, so
-                        // a setting flagged IsDisabled together with another flag does not count
-                        // here.
-                        if (_systemSettings.GetFlags(setting) == SettingFlag.IsDisabled)
+                        // This masks the IsDisabled bit, so a setting flagged IsDisabled together
+                        // with another flag also counts here.
+                        if ((_systemSettings.GetFlags(setting) & SettingFlag.IsDisabled) == SettingFlag.IsDisabled)
                             return true;
                     }
                 }
