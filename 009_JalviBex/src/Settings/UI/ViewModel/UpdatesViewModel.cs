@@ -201,8 +201,8 @@ namespace JalviBex.Settings.UI.ViewModel
                 if (_checkNow == null)
                 {
                     // Disables the button first; the synchronous Synchronize call blocks this
-                    // thread, and only a later AUA progress event with an idle status turns the
-                    // button back on.
+                    // thread, and a later AUA progress event with an idle status turns the
+                    // button back on. When no such event can follow, the button is enabled here.
                     _checkNow = new RelayCommand(e =>
                     {
                         CheckNowEnabled = false;
@@ -210,6 +210,10 @@ namespace JalviBex.Settings.UI.ViewModel
                         if (result != OneClientErrorCode.ONECLIENT_OK)
                         {
                             _logger.Warn(string.Format("Backend Synchonize failed: {0}", result));
+                        }
+                        if (result != OneClientErrorCode.ONECLIENT_OK || !IsAuaInitialized)
+                        {
+                            CheckNowEnabled = true;
                         }
                         _logger.Info("Update check done");
                     });
