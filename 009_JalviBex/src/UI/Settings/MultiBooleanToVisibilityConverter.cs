@@ -9,9 +9,9 @@ namespace JalviBex.UI.Settings
     {
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // Entries that are not bool, such as UnsetValue, are skipped. Aggregate throws if no
-            // bool remains, including for an empty array.
-            var overallResult = values.Where(v => v is bool).Cast<bool>().Aggregate((x, y) => x && y);
+            // Entries that are not bool, such as UnsetValue, are skipped. If no bool remains,
+            // including for an empty array, the result is true.
+            var overallResult = values.Where(v => v is bool).Cast<bool>().Aggregate(true, (x, y) => x && y);
             return overallResult ? Visibility.Visible : Visibility.Collapsed;
         }
 
