@@ -323,7 +323,7 @@ namespace JalviBex.Api
         {
 
             // Read before taking the lock. The text is re-encoded as UTF-8 for the serializer.
-            string resultJson = Marshal.PtrToStringAnsi(meta);
+            string resultJson = SpApi.StringFromUtf8(meta);
 
             lock (_lock)
             {
@@ -365,7 +365,7 @@ namespace JalviBex.Api
 
         private void TaskEventHandler(IntPtr handle, uint taskId, uint notificationId, IntPtr jsonMeta, IntPtr userData, IntPtr extraData, uint extraDataSize)
         {
-            string jsonResult = Marshal.PtrToStringAnsi(jsonMeta);
+            string jsonResult = SpApi.StringFromUtf8(jsonMeta);
 
             lock (_lock)
             {
