@@ -19,7 +19,7 @@ namespace JalviBex.Styles
 
         public bool IsManualColorMode
         {
-            get { return !_manualMode.HasValue; }
+            get { return _manualMode.HasValue; }
         }
 
         internal StyleProperties()
