@@ -99,7 +99,7 @@ namespace JalviBex.Styles
         #region DWM Dark Mode Title Bars
 
         /// <summary>
-        /// Returns false when the build is too old or the window is not initialized yet. It also
+        /// Returns false when the build is too old or the window has no handle yet. It also
         /// returns false when DwmSetWindowAttribute gives a nonzero HRESULT.
         /// </summary>
         private static bool UseImmersiveDarkMode(Window w, bool enabled)
@@ -107,7 +107,7 @@ namespace JalviBex.Styles
             if (IsWindows10OrGreater(17763))
             {
                 // The attribute needs a window handle. The call is retried from SourceInitialized.
-                if (!w.IsInitialized)
+                if (new WindowInteropHelper(w).Handle == IntPtr.Zero)
                 {
                     w.SourceInitialized += OnWindowSourceInitialzed;
                     return false;
