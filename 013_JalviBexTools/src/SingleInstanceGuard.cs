@@ -30,8 +30,11 @@ namespace JalviBex.Tools
             _event = new EventWaitHandle(false, EventResetMode.AutoReset, _eventName, out _isFirstInstance);
             // Captures the constructing thread's dispatcher so the handler can marshal back to it;
             // non-one-shot keeps listening for repeated launches.
-            _registeredHandle = ThreadPool.RegisterWaitForSingleObject(_event, ActivateRequestHandler,
-                Dispatcher.CurrentDispatcher, Timeout.Infinite, false);
+            if (_isFirstInstance)
+            {
+                _registeredHandle = ThreadPool.RegisterWaitForSingleObject(_event, ActivateRequestHandler,
+                    Dispatcher.CurrentDispatcher, Timeout.Infinite, false);
+            }
         }
 
         public bool IsFirstInstance => _isFirstInstance;
