@@ -88,7 +88,7 @@ namespace JalviBex.TellaVex
         /// Matches "[text](key)". The key names an application resource that holds the URL, not the
         /// URL itself.
         /// </summary>
-        private Regex privacyPolicyRinkRegex = new Regex(@"\[(?<text>.+)\]\((?<link>.*)\)",RegexOptions.Compiled);
+        private Regex privacyPolicyRinkRegex = new Regex(@"\[(?<text>.+?)\]\((?<link>.*?)\)",RegexOptions.Compiled);
 
         #endregion
 
