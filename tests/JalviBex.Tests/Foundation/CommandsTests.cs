@@ -34,9 +34,10 @@ namespace JalviBex.Tests.Foundation
         }
 
         [Fact]
-        public void OpenUrlCommandTakesAnyUri()
+        public void OpenUrlCommandTakesAnyUriButNoOtherObject()
         {
             Assert.True(new OpenUrlCommand().CanExecute(new Uri("http://a.example")));
+            Assert.False(new OpenUrlCommand().CanExecute(42));
         }
 
         [Fact]

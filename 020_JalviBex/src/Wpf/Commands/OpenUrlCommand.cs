@@ -15,7 +15,7 @@ namespace JalviBex.Wpf.Commands
                 return true;
             }
 
-            if (parameter == null)
+            if (!(parameter is string))
             {
                 return false;
             }
