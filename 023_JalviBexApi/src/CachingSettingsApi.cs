@@ -63,7 +63,7 @@ namespace JalviBex.Api
 
                 if(!_flagsCache.TryGetValue(settingName, out CachedSettingValue cached))
                 {
-                    throw new SettingNotFoundException(settingName, "Not found in cache", e);
+                    return defaultValue;
                 }
 
                 return (SettingFlag) cached.Result;
@@ -168,7 +168,7 @@ namespace JalviBex.Api
                 // SetValue is generic, so it is closed over the cached value's runtime type; 5
                 // boxed as int is written as SetValue<int>.
                 MethodInfo   genericSetValue = _settingsApi.GetType().GetMethod("SetValue");
-                MethodInfo   setValue        = genericSetValue.MakeGenericMethod(cached.Result.GetType());
+                MethodInfo   setValue        = genericSetValue.MakeGenericMethod(cached.Result?.GetType() ?? typeof(object));
 
                 try
                 {

@@ -98,6 +98,7 @@ namespace JalviBex.Tests.Api
         {
             _storage.Down = true;
             _api.SetValue("y", 9);
+            _api.SetValue<string>("s", null);
             Assert.Throws<SettingNotFoundException>(() => _storage.Stub.GetInt32("y"));
 
             _storage.Down = false;
@@ -115,6 +116,7 @@ namespace JalviBex.Tests.Api
 
             _storage.Down = true;
             Assert.Equal(SettingFlag.ReadOnly, _api.GetFlags("z", SettingFlag.None));
+            Assert.Equal(SettingFlag.Resettable, _api.GetFlags("cold", SettingFlag.Resettable));
             Assert.Equal(1, _api.GetValue<int>("z"));
         }
     }
