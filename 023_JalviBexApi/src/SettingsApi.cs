@@ -39,7 +39,7 @@ namespace JalviBex.Api
         {
             try
             {
-                return (T) GetValueImpl(settingName, typeof(T));
+                return (T) (GetValueImpl(settingName, typeof(T)) ?? default(T));
             }
             catch(SettingNotFoundException)
             {
@@ -56,7 +56,7 @@ namespace JalviBex.Api
         {
             try
             {
-                return (T)GetValueImpl(settingName, typeof(T));
+                return (T)(GetValueImpl(settingName, typeof(T)) ?? default(T));
             }
             catch (SettingNotFoundException)
             {
@@ -168,7 +168,7 @@ namespace JalviBex.Api
             string json = _provider.GetJson(settingName);
             if(json == null)
             {
-                // A null JSON text gives null, or default for value types once the caller casts.
+                // A null JSON text gives null, which GetValue turns into default for value types.
                 return null;
             }
 

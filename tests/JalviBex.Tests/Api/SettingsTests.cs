@@ -39,6 +39,10 @@ namespace JalviBex.Tests.Api
             Assert.Null(_api.GetValue<int?>("missing"));
             Assert.Equal(7, _api.GetValue("missing", 7));
             Assert.Throws<SettingNotFoundException>(() => _api.GetValue<int>("missing"));
+
+            _stub.SetJson("a.date", null);
+            Assert.Equal(default(DateTime), _api.GetValue<DateTime>("a.date"));
+            Assert.Null(_api.GetValue<DateTime?>("a.date"));
         }
     }
 
