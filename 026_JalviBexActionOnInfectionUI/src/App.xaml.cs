@@ -175,9 +175,11 @@ namespace JalviBex.ActionOnInfectionUI
         private void ActivatedRequestHandler(object sender, EventArgs e)
         {
             _logger.Trace("Main window activation requested");
-            // Assumes a window exists; only instances that set up a window subscribe to this
-            // event.
-            _mainWindow.BringToForeground();
+            // The elevate-to-exclude mode subscribes to this event without creating a window.
+            if (_mainWindow != null)
+            {
+                _mainWindow.BringToForeground();
+            }
         }
 
         private SingleInstanceGuard _guard;
