@@ -75,7 +75,17 @@ namespace JalviBex.UI.Settings
             }
         }
 
-        public object Parameters { get; set; }
+        public object Parameters
+        {
+            get
+            {
+                return this._view.Parameters;
+            }
+            set
+            {
+                this._view.Parameters = value;
+            }
+        }
 
         public void DoAction()
         {
