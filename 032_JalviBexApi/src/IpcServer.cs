@@ -155,7 +155,16 @@ namespace JalviBex.Api
                 }
             };
 
-            var response = _handler(this, args);
+            IpcResponse response;
+            try
+            {
+                response = _handler(this, args);
+            }
+            catch (Exception ex)
+            {
+                // Exceptions must not propagate into native code; report them as the result code.
+                return unchecked((uint)Marshal.GetHRForException(ex));
+            }
             // A response is only set when there is data; an empty or null Data sends just the
             // result code.
             if (response.Data != null && response.Data.Length > 0)
