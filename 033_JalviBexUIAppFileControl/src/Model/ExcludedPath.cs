@@ -46,9 +46,8 @@ namespace JalviBex.UI.AppFileControl.Model
         }
 
         /// <summary>
-        /// The hash is case-sensitive while Equals ignores case, so "C:\A" and "c:\a" are equal yet
-        /// may hash differently and split in hash sets.
+        /// The hash ignores the case of the path like Equals does, so "C:\A" and "c:\a" hash alike.
         /// </summary>
-        public override int GetHashCode() => (Path + Type).GetHashCode();
+        public override int GetHashCode() => (Path?.ToUpperInvariant() + Type).GetHashCode();
     }
 }
