@@ -57,7 +57,7 @@ namespace JalviBex.UI.AppFileControl
             catch (Exception e)
             {
                 _logger.Error(e);
-                // Sub-item paths added in ExcludeRestoredItem are not removed here.
+                // Sub-item paths added in ExcludeRestoredItem are removed here too.
                 RemoveExclusion(item);
                 throw;
             }
@@ -96,6 +96,10 @@ namespace JalviBex.UI.AppFileControl
         {
             if (!string.IsNullOrEmpty(item.FileName)) // Not application
                 _excludedItemManager.RemovePathExclusion(item.FilePath);
+
+            foreach (var subItem in item.SubItems)
+                if (subItem.LooksLikeFilePath())
+                    _excludedItemManager.RemovePathExclusion(subItem);
 
             if (MustExcludeItemByAppAndType(item))
                 _excludedItemManager.RemoveAppExclusionByNameAndType(item.MalwareName, item.Type);

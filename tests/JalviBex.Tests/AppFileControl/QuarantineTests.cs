@@ -60,7 +60,7 @@ namespace JalviBex.Tests.AppFileControl
 
             world.QuarantineList().AllowQuarantineItems.Execute(new List<QuarantineItem> { item });
 
-            Assert.Equal(new[] { @"C:\d\b.dll" }, world.Get<ExcludedPath>(Paths).Select(p => p.Path));
+            Assert.Empty(world.Get<ExcludedPath>(Paths));
             Assert.Empty(world.Get<ExcludedApp>(Apps));
             var report = world.Confirm.Calls.Last();
             Assert.False(report.cancellable);
