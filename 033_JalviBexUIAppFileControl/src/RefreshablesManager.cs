@@ -48,6 +48,10 @@ namespace JalviBex.UI.AppFileControl
                 foreach (var refreshable in _refreshables)
                     refreshable.Refresh();
             }
+            catch (Exception ex)
+            {
+                _logger.Error(ex, "Refresh failed");
+            }
             finally
             {
                 try
