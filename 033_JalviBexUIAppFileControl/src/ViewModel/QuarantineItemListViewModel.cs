@@ -69,13 +69,13 @@ namespace JalviBex.UI.AppFileControl.ViewModel
         }
 
         /// <summary>
-        /// Holds only for exactly one selected item whose MalwareName is excluded by an admin.
+        /// Holds only for exactly one selected item whose FileName is excluded by an admin.
         /// </summary>
         private bool CanAllowItem(object parameter, ExcludedItemManager excludedItemManager)
         {
             var selectedItems = FromParameter(parameter);
             return selectedItems.Count == 1
-                   && excludedItemManager.IsPathExcludedByAdmin(selectedItems[0].MalwareName);
+                   && excludedItemManager.IsPathExcludedByAdmin(selectedItems[0].FileName);
         }
 
         /// <summary>

@@ -82,6 +82,18 @@ namespace JalviBex.Tests.AppFileControl
         }
 
         [Fact]
+        public void Restore_ReadOnlyExclusions_OnlyAnAdminExcludedFileCanBeAllowed()
+        {
+            var world = new World();
+            world.Stub.SetJson("windows.scanning_exclusions.excluded_paths_by_admin", @"[""C:\\d\\a.exe""]");
+            world.Stub.SetFlags("windows.scanning_exclusions.excluded_paths_by_admin", SettingFlag.ReadOnly);
+            var list = world.Build().QuarantineList();
+
+            Assert.True(list.AllowQuarantineItems.CanExecute(new List<QuarantineItem> { World.Item(1, @"C:\d\a.exe") }));
+            Assert.False(list.AllowQuarantineItems.CanExecute(new List<QuarantineItem> { World.Item(2, @"C:\d\b.exe") }));
+        }
+
+        [Fact]
         public void Restore_OverwriteDeclined_RestoresOnlyMissingTargets()
         {
             var world = new World().Build();
