@@ -79,18 +79,18 @@ namespace EmailScanningSettingsUI
                 ? commentStart - WhitelistEntryPrefix.Length 
                 : whitelistEntry.Length - WhitelistEntryPrefix.Length;
 
-            return whitelistEntry.Substring(WhitelistEntryPrefix.Length, addressMaskLength);
+            return whitelistEntry.Substring(WhitelistEntryPrefix.Length, addressMaskLength).TrimEnd();
         }
 
         private void RemoveBlackWhiteList(string blackWhiteListFilePath)
         {
             var blackWhiteListBackupFilePath = blackWhiteListFilePath + ".bak";
-            // If a backup already exists, the original is left in place and would be imported
-            // again on the next run.
-            if (!_filesystemServices.FileExists(blackWhiteListBackupFilePath))
-            {
-                _filesystemServices.RenameFile(blackWhiteListFilePath, blackWhiteListBackupFilePath);
-            }
+            // If a backup already exists, the original is moved to the next free numbered backup
+            // name, so it is not imported again on the next run.
+            var backupIndex = 1;
+            while (_filesystemServices.FileExists(blackWhiteListBackupFilePath))
+                blackWhiteListBackupFilePath = blackWhiteListFilePath + ".bak" + backupIndex++;
+            _filesystemServices.RenameFile(blackWhiteListFilePath, blackWhiteListBackupFilePath);
         }
 
         private string GetBlackWhiteListFilePath()
