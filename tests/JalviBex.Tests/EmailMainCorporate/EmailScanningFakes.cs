@@ -84,7 +84,7 @@ namespace JalviBex.Tests.EmailMainCorporate
         public readonly List<Tuple<string, string>> Renames = new List<Tuple<string, string>>();
         public readonly List<string> Read = new List<string>();
 
-        public bool FileExists(string path) => path.EndsWith(".bak") ? HasBackup : HasFile;
+        public bool FileExists(string path) => path.EndsWith(".bak") ? HasBackup : path.EndsWith(".dat") && HasFile;
 
         public void RenameFile(string source, string destination)
         {

@@ -137,13 +137,10 @@ namespace JalviBex.Tests.EmailMainCorporate
             new LegacyBlackWhiteListLoader(fs, whitelist, blacklist);
 
             Assert.Equal(new[] { "a@b.c" }, whitelist.Written.Single());
-            Assert.Equal(new[] { "*@x.y " }, blacklist.Written.Single());
+            Assert.Equal(new[] { "*@x.y" }, blacklist.Written.Single());
             string path = fs.Read.Single();
             Assert.EndsWith("bw_list.dat", path);
-            if (backupExists)
-                Assert.Empty(fs.Renames);
-            else
-                Assert.Equal(Tuple.Create(path, path + ".bak"), fs.Renames.Single());
+            Assert.Equal(Tuple.Create(path, path + (backupExists ? ".bak1" : ".bak")), fs.Renames.Single());
         }
 
         [Theory]

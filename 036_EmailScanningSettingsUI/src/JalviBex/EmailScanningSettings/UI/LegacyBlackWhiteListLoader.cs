@@ -85,17 +85,19 @@ namespace JalviBex.EmailScanningSettings.UI
             int addressLength = commentIndex != -1
                 ? commentIndex - WhitelistEntryPrefix.Length
                 : whitelistEntry.Length - WhitelistEntryPrefix.Length;
-            return whitelistEntry.Substring(WhitelistEntryPrefix.Length, addressLength);
+            return whitelistEntry.Substring(WhitelistEntryPrefix.Length, addressLength).Trim();
         }
 
         private void RemoveBlackWhiteList(string blackWhiteListFilePath)
         {
             string backupFilePath = blackWhiteListFilePath + ".bak";
 
-            // An existing backup is never overwritten. In that case the legacy file stays where it
-            // is.
-            if (!_filesystemServices.FileExists(backupFilePath))
-                _filesystemServices.RenameFile(blackWhiteListFilePath, backupFilePath);
+            // An existing backup is never overwritten. In that case the legacy file is moved to the
+            // next free numbered backup name.
+            int backupIndex = 1;
+            while (_filesystemServices.FileExists(backupFilePath))
+                backupFilePath = blackWhiteListFilePath + ".bak" + backupIndex++;
+            _filesystemServices.RenameFile(blackWhiteListFilePath, backupFilePath);
         }
 
         private string GetBlackWhiteListFilePath()
