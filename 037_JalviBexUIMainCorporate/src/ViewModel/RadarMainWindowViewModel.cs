@@ -60,6 +60,11 @@ namespace JalviBex.UI.Main.Corporate.ViewModel
         {
             get
             {
+                if (Enabled == false)
+                {
+                    return false;
+                }
+
                 RadarProductStatus status = (RadarProductStatus)CurrentStatus;
                 // Only these three states count as protection on; Unknown, Disabled and Error
                 // count as off.
