@@ -65,8 +65,8 @@ namespace JalviBex.UI.Main.Corporate.ViewModel.Status
             : base(settings)
         {
             AutomationId = _automationId;
-            // Only result and time trigger a refresh; toggling the enabled flag alone does not
-            // re-evaluate until another change arrives.
+            // Result, time and the enabled flag each trigger a refresh.
+            SubscribeForChanges(_guts2EnabledSettingName);
             SubscribeForChanges(_lastCheckResultSettingName);
             SubscribeForChanges(_lastCheckTimeSettingName);
         }
