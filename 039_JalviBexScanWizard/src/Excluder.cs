@@ -279,7 +279,7 @@ namespace JalviBex.ScanWizard
             catch (Exception ex)
             {
                 _logger.Error($"Failed to read excluded apps setting: '{ex}'");
-                return;
+                throw;
             }
 
             var allExclusions = new HashSet<ExcludedApp>(oldExclusions, new ExcludedAppComparer());

@@ -82,6 +82,10 @@ namespace JalviBex.Tests.ScanWizard
             TestExcluder.Append(new SettingsApi(empty), apps.Take(1).ToList());
             Assert.Single(JsonConvert.DeserializeObject<List<ExcludedApp>>(empty.GetJson(TestExcluder.Setting)));
             Assert.Throws<ArgumentNullException>(() => TestExcluder.Append(null, apps));
+
+            var broken = new SettingsProviderStub();
+            broken.SetJson(TestExcluder.Setting, "{");
+            Assert.ThrowsAny<JsonException>(() => TestExcluder.Append(new SettingsApi(broken), apps));
         }
 
         [Fact]
