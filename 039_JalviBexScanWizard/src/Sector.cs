@@ -173,6 +173,16 @@ namespace JalviBex.ScanWizard
             // must stay in step with pCentre.
             context.BeginFigure(pCentre, true, true);
             context.LineTo(p1, true, true);
+            if (Angle >= 360)
+            {
+                // A full sweep is traced as two half arcs, since one arc cannot start and end at
+                // the same point.
+                Point pHalf = ComputeCartesianCoordinate(Rotation + 180, Radius);
+                pHalf.Offset(CentreX, CentreY);
+                context.ArcTo(pHalf, outerArcSize, 0, false, SweepDirection.Clockwise, true, true);
+                p2 = p1;
+                isLargeAngle = false;
+            }
             context.ArcTo(p2, outerArcSize, 0, isLargeAngle, SweepDirection.Clockwise, true, true);
         }
     }
