@@ -36,10 +36,10 @@ namespace JalviBex.ScanWizard.View
                     key = "ScanWizard.ResultActionDelete";
                 }
 
-                // TryFindResource returns null for a missing key, and ToUpper then throws.
+                // TryFindResource returns null for a missing key; the raw action is shown instead.
                 var translatedAction = Application.Current.TryFindResource(key) as string;
                 // The translated text is uppercased with the binding's culture.
-                return translatedAction.ToUpper(culture);
+                return (translatedAction ?? value.ToString()).ToUpper(culture);
             }
             else
             {
