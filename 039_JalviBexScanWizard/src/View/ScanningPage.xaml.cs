@@ -648,7 +648,7 @@ namespace JalviBex.ScanWizard.View
                     DisplaySystemItemCount = currentCount - DisplayMemoryItemCount;
                     break;
                 case ScanningPhase.FileScan:
-                    DisplayFileItemCount = currentCount - DisplaySystemItemCount;
+                    DisplayFileItemCount = currentCount - DisplayMemoryItemCount - DisplaySystemItemCount;
                     break;
                 default:
                     break;
