@@ -92,7 +92,8 @@ namespace JalviBex.Settings.UI
                 window.Width = state.Width;
 
                 // Make sure that the window will never be bigger than the available desktop area without the taskbar
-                if (state.Height + state.Top > SystemParameters.WorkArea.Height)
+                if (state.Top < SystemParameters.WorkArea.Height &&
+                        state.Height + state.Top > SystemParameters.WorkArea.Height)
                 {
                     double maxHeight = SystemParameters.WorkArea.Height - state.Top;
                     window.Height = maxHeight < window.MinHeight ? window.MinHeight : maxHeight;
