@@ -54,6 +54,10 @@ namespace JalviBex.UI.SoftwareUpdater.BlockingProcesses
         {
             var request = "{\"command\":\"get\"}";
             var pendingUpdates = await Request(Constants.Ipc.PendingUpdates, Api.IpcChannelOwner.User, request).ConfigureAwait(false);
+            if (pendingUpdates == null)
+            {
+                return null;
+            }
             return JsonConvert.DeserializeObject<BlockingProcessesIpcMessage>(pendingUpdates);
         }
 
