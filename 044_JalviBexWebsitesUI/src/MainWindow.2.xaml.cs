@@ -147,17 +147,16 @@ namespace JalviBex.WebsitesUI
                             };
                             if (_newItemWindow.ShowDialog() == true)
                             {
-                                var updetedUrl = _newItemWindow.Result;
+                                // The dialog returns the ASCII host form; stored entries
+                                // are kept in Unicode form.
+                                var updetedUrl = Punycode.Decode(_newItemWindow.Result);
                                 // An unchanged result leaves the list untouched. A changed one is
                                 // stored as a new entry and the old entry removed, so an empty
                                 // result acts as a delete.
-                                if (updetedUrl != site.Url)
+                                if (!string.Equals(updetedUrl, site.Url, StringComparison.OrdinalIgnoreCase))
                                 {
                                     if (!string.IsNullOrEmpty(updetedUrl))
                                     {
-                                        // The dialog returns the ASCII host form; stored entries
-                                        // are kept in Unicode form.
-                                        updetedUrl = Punycode.Decode(updetedUrl);
                                         _logger.Debug($"Adding website: {updetedUrl}, allowed: {site.Allowed}");
                                         // The new entry is added before the old one is removed, so
                                         // a failing add leaves the old entry in place.
