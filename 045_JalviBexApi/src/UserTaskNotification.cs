@@ -68,12 +68,15 @@ namespace JalviBex.Api
 
         protected virtual void Dispose(Boolean disposing)
         {
-            if (disposing && _dll != null)
+            if (_dll != null)
             {
                 // Unsubscribe calls into _dll, so it must run before _dll is disposed. Nulling
                 // _dll makes repeated Dispose calls do nothing.
                 Unsubscribe();
-                _dll.Dispose();
+                if (disposing)
+                {
+                    _dll.Dispose();
+                }
                 _dll = null;
             }
         }
