@@ -100,6 +100,9 @@ namespace JalviBex.Tests.SettingsPlugins
                 // All eleven schedule keys are stored, so all are modifiable.
                 Assert.False(viewModel.ScheduledScanningSettingsReadonly);
 
+                _stub.SetFlags(Weekly + ".monday", SettingFlag.ReadOnly | SettingFlag.Resettable);
+                Assert.True(viewModel.ScheduledScanningSettingsReadonly);
+
                 _stub.SetFlags(Weekly + ".sunday", SettingFlag.ReadOnly);
                 Assert.True(viewModel.ScheduledScanningSettingsReadonly);
             }

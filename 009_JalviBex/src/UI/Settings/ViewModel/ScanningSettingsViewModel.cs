@@ -51,17 +51,17 @@ namespace JalviBex.UI.Settings.ViewModel
 
                     // Any single enforced key among frequency, weekdays, start mode and start time
                     // locks the whole schedule section, not just that field.
-                    return _systemSettings.GetFlags( "windows.scheduled_scanning.scan_frequency.frequency" ) == SettingFlag.ReadOnly
-                         || _systemSettings.GetFlags( "windows.scheduled_scanning.scan_frequency.weekly_frequency.monday" ) == SettingFlag.ReadOnly
-                         || _systemSettings.GetFlags( "windows.scheduled_scanning.scan_frequency.weekly_frequency.tuesday" ) == SettingFlag.ReadOnly
-                         || _systemSettings.GetFlags( "windows.scheduled_scanning.scan_frequency.weekly_frequency.wednesday" ) == SettingFlag.ReadOnly
-                         || _systemSettings.GetFlags( "windows.scheduled_scanning.scan_frequency.weekly_frequency.thursday" ) == SettingFlag.ReadOnly
-                         || _systemSettings.GetFlags( "windows.scheduled_scanning.scan_frequency.weekly_frequency.friday" ) == SettingFlag.ReadOnly
-                         || _systemSettings.GetFlags( "windows.scheduled_scanning.scan_frequency.weekly_frequency.saturday" ) == SettingFlag.ReadOnly
-                         || _systemSettings.GetFlags( "windows.scheduled_scanning.scan_frequency.weekly_frequency.sunday" ) == SettingFlag.ReadOnly
-                         || _systemSettings.GetFlags( "windows.scheduled_scanning.start_scanning.start" ) == SettingFlag.ReadOnly
-                         || _systemSettings.GetFlags( "windows.scheduled_scanning.start_scanning.start_time.hours" ) == SettingFlag.ReadOnly
-                         || _systemSettings.GetFlags( "windows.scheduled_scanning.start_scanning.start_time.minutes" ) == SettingFlag.ReadOnly;
+                    return ( _systemSettings.GetFlags( "windows.scheduled_scanning.scan_frequency.frequency" ) & SettingFlag.ReadOnly ) == SettingFlag.ReadOnly
+                         || ( _systemSettings.GetFlags( "windows.scheduled_scanning.scan_frequency.weekly_frequency.monday" ) & SettingFlag.ReadOnly ) == SettingFlag.ReadOnly
+                         || ( _systemSettings.GetFlags( "windows.scheduled_scanning.scan_frequency.weekly_frequency.tuesday" ) & SettingFlag.ReadOnly ) == SettingFlag.ReadOnly
+                         || ( _systemSettings.GetFlags( "windows.scheduled_scanning.scan_frequency.weekly_frequency.wednesday" ) & SettingFlag.ReadOnly ) == SettingFlag.ReadOnly
+                         || ( _systemSettings.GetFlags( "windows.scheduled_scanning.scan_frequency.weekly_frequency.thursday" ) & SettingFlag.ReadOnly ) == SettingFlag.ReadOnly
+                         || ( _systemSettings.GetFlags( "windows.scheduled_scanning.scan_frequency.weekly_frequency.friday" ) & SettingFlag.ReadOnly ) == SettingFlag.ReadOnly
+                         || ( _systemSettings.GetFlags( "windows.scheduled_scanning.scan_frequency.weekly_frequency.saturday" ) & SettingFlag.ReadOnly ) == SettingFlag.ReadOnly
+                         || ( _systemSettings.GetFlags( "windows.scheduled_scanning.scan_frequency.weekly_frequency.sunday" ) & SettingFlag.ReadOnly ) == SettingFlag.ReadOnly
+                         || ( _systemSettings.GetFlags( "windows.scheduled_scanning.start_scanning.start" ) & SettingFlag.ReadOnly ) == SettingFlag.ReadOnly
+                         || ( _systemSettings.GetFlags( "windows.scheduled_scanning.start_scanning.start_time.hours" ) & SettingFlag.ReadOnly ) == SettingFlag.ReadOnly
+                         || ( _systemSettings.GetFlags( "windows.scheduled_scanning.start_scanning.start_time.minutes" ) & SettingFlag.ReadOnly ) == SettingFlag.ReadOnly;
                 }catch(Exception ex){
                     _logger.Error( ex, "Failed to read settings state." );
                 }
