@@ -88,14 +88,14 @@ namespace JalviBex.Tests.SettingsPlugins
         }
 
         [Fact]
-        public void CheckNowDisablesTheButtonWithoutTheClientLibrary()
+        public void CheckNowLeavesTheButtonEnabledWithoutTheClientLibrary()
         {
             using (var viewModel = new UpdatesViewModel(_settings))
             {
                 Assert.False(viewModel.IsAuaInitialized);
                 Assert.True(viewModel.CheckNowEnabled);
                 viewModel.CheckNow.Execute(null);
-                Assert.False(viewModel.CheckNowEnabled);
+                Assert.True(viewModel.CheckNowEnabled);
             }
         }
 

@@ -203,13 +203,17 @@ namespace JalviBex.UI.Settings.ViewModel
                     _checkNow = new RelayCommand(parameter =>
                     {
                         // Synchronize runs synchronously on the command's thread. The button is
-                        // re-enabled only by a later non-progress AUA event, never here. A failure
-                        // is only logged.
+                        // re-enabled by a later non-progress AUA event, or here when no such event
+                        // can follow. A failure is also logged.
                         CheckNowEnabled = false;
                         OneClientErrorCode status = _oneClientAPI.Synchronize();
                         if (status != OneClientErrorCode.SUCCESS)
                         {
                             _logger.Warn($"Backend Synchonize failed: {status}");
+                        }
+                        if (status != OneClientErrorCode.SUCCESS || !IsAuaInitialized)
+                        {
+                            CheckNowEnabled = true;
                         }
                         _logger.Info($"Update check done");
                     });
