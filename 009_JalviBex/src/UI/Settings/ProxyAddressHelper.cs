@@ -89,17 +89,17 @@ namespace JalviBex.UI.Settings
             password = new SecureString();
             try
             {
-                string b1scheme, b2host, b3port, tmp, credentials;
-                UriHelper.ParseAddress(proxyAddress, out b1scheme, out b2host, out b3port, out tmp, out credentials);
+                string addressScheme, addressHost, addressPort, addressUserName, addressPassword;
+                UriHelper.ParseAddress(proxyAddress, out addressScheme, out addressHost, out addressPort, out addressUserName, out addressPassword);
 
                 // The scheme stays in the host text, so FormProxyAddress can cut it off again.
-                host = (String.IsNullOrEmpty(b1scheme) ? "" : b1scheme) + b2host;
-                port = b3port;
+                host = (String.IsNullOrEmpty(addressScheme) ? "" : addressScheme) + addressHost;
+                port = addressPort;
                 // Without a user part, the password stays an empty SecureString.
-                if (!String.IsNullOrEmpty(tmp))
+                if (!String.IsNullOrEmpty(addressUserName))
                 {
-                    userName = Uri.UnescapeDataString(tmp);
-                    password = SecureStringHelper.Encrypt(Uri.UnescapeDataString(credentials));
+                    userName = Uri.UnescapeDataString(addressUserName);
+                    password = SecureStringHelper.Encrypt(Uri.UnescapeDataString(addressPassword));
                 }
 
                 return true;
