@@ -33,16 +33,16 @@ namespace JalviBex.Latebound
 			}
 			// The window's own resources are tried first, so a window-level "Image.ProductIcon"
 			// overrides the application-wide one.
-			WindowIcon window1 = window.TryFindResource(this.WindowIconId) as WindowIcon;
-			if (window1 != null)
+			WindowIcon windowIcon = window.TryFindResource(this.WindowIconId) as WindowIcon;
+			if (windowIcon != null)
 			{
-				return window1.Icon;
+				return windowIcon.Icon;
 			}
 			// Application.Current is read without a null check.
-			window1 = Application.Current.TryFindResource(this.WindowIconId) as WindowIcon;
-			if (window1 != null)
+			windowIcon = Application.Current.TryFindResource(this.WindowIconId) as WindowIcon;
+			if (windowIcon != null)
 			{
-				return window1.Icon;
+				return windowIcon.Icon;
 			}
 			_logger.Warn("Window icon not found");
 			return DependencyProperty.UnsetValue;

@@ -88,7 +88,7 @@ namespace JalviBex.TellaVex
         /// Matches "[text](key)". The key names an application resource that holds the URL, not the
         /// URL itself.
         /// </summary>
-        private Regex privacyPolicyRinkRegex = new Regex(@"\[(?<text>.+?)\]\((?<link>.*?)\)",RegexOptions.Compiled);
+        private Regex privacyPolicyLinkRegex = new Regex(@"\[(?<text>.+?)\]\((?<link>.*?)\)",RegexOptions.Compiled);
 
         #endregion
 
@@ -208,7 +208,7 @@ namespace JalviBex.TellaVex
                 AutomationProperties.SetAutomationId(panel, "TellaVex.PrivacyPolicyNotification");
                 // Example: "Read [the policy](PolicyUrl)." gives the Run "Read ", a Hyperlink "the
                 // policy" with parameter "PolicyUrl", and the Run ".".
-                var matches = privacyPolicyRinkRegex.Matches(text);
+                var matches = privacyPolicyLinkRegex.Matches(text);
                 int linkCount = 1;
 
                 // Matches come in text order and never overlap, so the gap match.Index - startPos

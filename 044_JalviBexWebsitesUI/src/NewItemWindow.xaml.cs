@@ -149,18 +149,18 @@ namespace JalviBex.WebsitesUI
                             {
                                 // The dialog returns the ASCII host form; stored entries
                                 // are kept in Unicode form.
-                                var updetedUrl = Punycode.Decode(_newItemWindow.Result);
+                                var updatedUrl = Punycode.Decode(_newItemWindow.Result);
                                 // An unchanged result leaves the list untouched. A changed one is
                                 // stored as a new entry and the old entry removed, so an empty
                                 // result acts as a delete.
-                                if (!string.Equals(updetedUrl, site.Url, StringComparison.OrdinalIgnoreCase))
+                                if (!string.Equals(updatedUrl, site.Url, StringComparison.OrdinalIgnoreCase))
                                 {
-                                    if (!string.IsNullOrEmpty(updetedUrl))
+                                    if (!string.IsNullOrEmpty(updatedUrl))
                                     {
-                                        _logger.Debug($"Adding website: {updetedUrl}, allowed: {site.Allowed}");
+                                        _logger.Debug($"Adding website: {updatedUrl}, allowed: {site.Allowed}");
                                         // The new entry is added before the old one is removed, so
                                         // a failing add leaves the old entry in place.
-                                        BrowsingProtectionSettings.AddSite(updetedUrl, site.Allowed);
+                                        BrowsingProtectionSettings.AddSite(updatedUrl, site.Allowed);
                                     }
                                     _logger.Debug($"Removing website: {site.Url}, allowed: {site.Allowed}");
                                     BrowsingProtectionSettings.RemoveSites(new List<BrowsingProtectionModel.Site>() { site });
