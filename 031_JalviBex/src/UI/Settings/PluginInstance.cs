@@ -126,17 +126,15 @@ namespace JalviBex.UI.Settings
             });
             if (constructor != null)
             {
-                object obj = constructor.Invoke(new object[]
+                return constructor.Invoke(new object[]
                 {
                     context
-                });
-                return obj as ISettingsView;
+                }) as ISettingsView;
             }
             constructor = type.GetConstructor(Type.EmptyTypes);
             if (constructor != null)
             {
-                object obj2 = constructor.Invoke(new object[0]);
-                return obj2 as ISettingsView;
+                return constructor.Invoke(new object[0]) as ISettingsView;
             }
             throw new ArgumentException("Failed to find proper constructor to create instance of '" + type.FullName + "' type");
         }
