@@ -63,6 +63,13 @@ namespace JalviBex.Tests.EventsSp
         }
 
         [Fact]
+        public void OasCallbacksCommand_IsUnpadded()
+        {
+            Assert.Equal(Marshal.SizeOf(typeof(SpApiDll.SetOasCallbacksCommand)), Marshal.SizeOf(typeof(spapi::JalviBex.Sp.Api.FsSpCmdSetOasCallbacks)));
+            Assert.Equal(new IntPtr(4), Marshal.OffsetOf(typeof(spapi::JalviBex.Sp.Api.FsSpCmdSetOasCallbacks), "OnAlertNotification"));
+        }
+
+        [Fact]
         public void ChangedSettingNames_AreFlattened()
         {
             var getNames = typeof(SpApi).GetMethod("GetNameList", BindingFlags.NonPublic | BindingFlags.Static);

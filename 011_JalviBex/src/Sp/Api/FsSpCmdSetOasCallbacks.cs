@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 
 namespace JalviBex.Sp.Api
 {
@@ -6,6 +7,7 @@ namespace JalviBex.Sp.Api
     /// The delegate marshals as a native function pointer. Keep it referenced while alerts can
     /// arrive.
     /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct FsSpCmdSetOasCallbacks
     {
         // goes first
