@@ -23,6 +23,9 @@ namespace JalviBex.Api
         private readonly object _lock = new object();
         private readonly Dictionary<string, List<SubscriptionInfo>> _subscriptions = new Dictionary<string, List<SubscriptionInfo>>();
         private readonly SpApiDll.OnSettingChangedHandler _changeHandler;
+        // Holds the connect and disconnect delegates handed to native code in Connect, so they
+        // stay reachable while the service can still call them.
+        private SpApiDll.InitCallbacks _initCallbacks;
 
         internal sealed class Utf8String : IDisposable
         {
@@ -165,7 +168,7 @@ namespace JalviBex.Api
                     ApiVersion = 2u,
                     Params = asyncOption,
                     UserData = IntPtr.Zero,
-                    Callbacks = new SpApiDll.InitCallbacks()
+                    Callbacks = _initCallbacks = new SpApiDll.InitCallbacks()
                     {
                         OnConnect = (spApi) => { ThreadPool.QueueUserWorkItem(OnConnectedHandler, spApi); },
                         OnDisconnect = (spApi) => { ThreadPool.QueueUserWorkItem(OnDisconnectedHandler, spApi); },
