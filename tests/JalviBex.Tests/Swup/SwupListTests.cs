@@ -160,6 +160,18 @@ namespace JalviBex.Tests.Swup
             Assert.NotSame(first[0], list[0]);
             Assert.True(list.Single(item => item.UpdateId == "A").IsSelectedForUpdate);
             Assert.False(list.Single(item => item.UpdateId == "B").IsSelectedForUpdate);
+
+            changes = 0;
+            _env.Os.IsAdministrator = false;
+            refresher.Refresh(list, "");
+            Assert.NotEqual(0, changes);
+            Assert.All(list, item => Assert.False(item.CanInstallInfo.CanExecute));
+
+            changes = 0;
+            _env.Api.SetValue(SwupEnv.RestartNeeded, true);
+            refresher.Refresh(list, "");
+            Assert.NotEqual(0, changes);
+            Assert.All(list, item => Assert.True(item.Status.IsRebootRequired));
         }
 
         [Theory]
